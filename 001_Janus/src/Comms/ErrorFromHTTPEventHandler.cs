@@ -1,0 +1,4 @@
+namespace Janus.Comms
+{
+	public delegate void ErrorFromHTTPEventHandler (HTTPReq request, int statusCode, string content);
+}

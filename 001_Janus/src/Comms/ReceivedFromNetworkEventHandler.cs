@@ -1,0 +1,4 @@
+namespace Janus.Comms
+{
+	public delegate void ReceivedFromNetworkEventHandler(byte[] data);
+}

@@ -1,0 +1,4 @@
+namespace Janus.Components
+{
+	public delegate void LevelCallback(float level);
+}

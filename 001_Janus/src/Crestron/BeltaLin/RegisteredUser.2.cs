@@ -1,0 +1,50 @@
+using System;
+using Newtonsoft.Json;
+using Janus.Utils;
+
+namespace Janus.Crestron.BeltaLin
+{
+  public class RegisteredUser
+  {
+    protected static readonly Debug.Debug DBG = new Debug.Debug(typeof(RegisteredUser).FullName);
+
+    [JsonProperty("email")]
+    public string Email { get; set; }
+
+    [JsonProperty("level")]
+    public string Level { get; set; }
+
+    public static RegisteredUser FromJson(string json)
+    {
+      try
+      {
+        var ret = JsonConvert.DeserializeObject<RegisteredUser>(json);
+        return ret;
+      }
+      catch (Exception e)
+      {
+        DBG.e($"RegisteredUser FromJson {e.ToString()}");
+        return null;
+      }
+    }
+
+    public string ToJson()
+    {
+      try
+      {
+        var settings = new JsonSerializerSettings
+        {
+          NullValueHandling = NullValueHandling.Ignore,
+        };
+
+        var ret = JsonConvert.SerializeObject(this, Formatting.None, settings);
+        return ret;
+      }
+      catch (Exception e)
+      {
+        DBG.e($"RegisteredUser ToJson {e.ToString()}");
+        return null;
+      }
+    }
+  }
+}

@@ -1,0 +1,11 @@
+namespace Janus.MessageHandler
+{
+	public enum BlockTagsType
+	{
+		SINGLE,
+		BLOCKSTART,
+		BLOCKEND,
+		INBLOCK,
+		NONE
+	};
+}

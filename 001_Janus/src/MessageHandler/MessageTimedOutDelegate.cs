@@ -1,0 +1,4 @@
+namespace Janus.MessageHandler
+{
+	internal delegate void MessageTimedOutDelegate(MessageItem msg);
+}

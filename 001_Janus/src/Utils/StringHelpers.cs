@@ -1,0 +1,77 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+
+namespace Janus.Utils
+{
+    public class StringHelpers
+    {
+        /// <summary>
+        /// Parses a list such as "1-3,7" into [1,2,3,7]. Null or empty text gives an empty list; a
+        /// non-numeric part throws from int.Parse.
+        /// </summary>
+        public static List<int> RangeToList(string text)
+        {
+
+            var list = new List<int>();
+            if (!string.IsNullOrEmpty(text))
+            {
+                // Without a comma, only a single plain number is read; a lone range such as "2-5"
+                // yields an empty list.
+                if (text.Contains(","))
+                {
+                    var commaseries = text.Split(new[] { ',' });
+
+                    if (commaseries != null)
+                    {
+                        foreach (var range in commaseries)
+                        {
+                            if (!string.IsNullOrEmpty(range))
+                            {
+                                if (range.Contains("-"))
+                                {
+                                    var rangeparts = range.Split(new[] { '-' });
+                                    if (rangeparts.Length == 2 && !string.IsNullOrEmpty(rangeparts[0]) &&
+                                        !string.IsNullOrEmpty(rangeparts[1]))
+                                    {
+                                        var rangestart = int.Parse(rangeparts[0]);
+                                        var rangeend = int.Parse(rangeparts[1]);
+                                        // A reversed range like "5-2" is skipped rather than
+                                        // expanded.
+                                        if (rangestart <= rangeend)
+                                        {
+                                            var rangecount = rangeend - rangestart + 1;
+
+                                            var range2 = System.Linq.Enumerable.Range(rangestart, rangecount);
+                                            list.AddRange(range2);
+                                        }
+                                    }
+                                }
+                                else
+                                {
+                                    list.Add(int.Parse(range));
+                                }
+                            }
+                        }
+                    }
+                }
+                else if (!text.Contains("-"))
+                {
+                    list.Add(int.Parse(text));
+                }
+
+            }
+
+            // Duplicates are only removed when the list holds three or more entries, so "4,4"
+            // stays as two items.
+            if (list.Count > 2)
+            {
+                var distinct = list.Distinct();
+                list = distinct.ToList<int>();
+            }
+
+            return list;
+        }
+    }
+}

@@ -1,0 +1,81 @@
+using System;
+using Crestron.SimplSharp;
+
+namespace Janus.Utils
+{
+
+    /// <summary>
+    /// Thin wrapper over CCriticalSection; every Lock must be paired with one Unlock.
+    /// </summary>
+    public class Sync : IDisposable
+    {
+        private CCriticalSection _lock = new CCriticalSection();
+        private bool _disposed;
+
+        public void Lock()
+        {
+            _lock.Enter();
+        }
+
+        public void Unlock()
+        {
+            _lock.Leave();
+        }
+
+        ~Sync()
+        {
+            Dispose(false);
+        }
+        /// <summary>
+        /// Only sets a flag; the critical section itself is not released here.
+        /// </summary>
+        protected virtual void Dispose(bool disposing)
+        {
+            if (!_disposed)
+            {
+                _disposed = true;
+            }
+        }
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+    }
+
+    /// <summary>
+    /// Lets callers use "using (locker.Acquire())" so the lock is released when the block ends.
+    /// </summary>
+    public class Locker : IDisposable
+    {
+        private Sync _sync = new Sync();
+
+        public Locker()
+        {
+        }
+
+        public IDisposable Acquire()
+        {
+            return Acquire(null);
+        }
+
+        /// <summary>
+        /// The label is ignored. Returns this same object, so disposing it unlocks.
+        /// </summary>
+        public IDisposable Acquire(string label)
+        {
+            _sync.Lock();
+
+            return this;
+        }
+
+        /// <summary>
+        /// Calling Dispose without a matching Acquire leaves a critical section that was never
+        /// entered.
+        /// </summary>
+        public void Dispose()
+        {
+            _sync.Unlock();
+        }
+    }
+}
