@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Janus.Json;
 
 namespace Janus.Discovery
 {

@@ -1,37 +1,56 @@
-using System;
-
+using Janus.Debug;
 using Newtonsoft.Json;
+using System;
 
 namespace Janus.Crestron.BeltaLin
 {
-    public partial class AuthUrlResponse
+    /// <summary>
+    /// Reply holding a sign-in link. FromJson returns null on bad JSON rather than throwing.
+    /// </summary>
+    public class AuthUrlResponse
     {
-        [JsonProperty("url", NullValueHandling = NullValueHandling.Ignore)]
-        public string URL { get; set; }
-        /// <summary>
-        /// A missing "success" leaves false, so the URL is discarded even on HTTP 200.
-        /// </summary>
-        [JsonProperty("success", NullValueHandling = NullValueHandling.Ignore)]
-        public bool Success { get; set; }
-    }
+        protected static readonly Debug.Debug DBG = new Debug.Debug(typeof(AuthUrlResponse).FullName);
 
-    public partial class AuthUrlResponse
-    {
-        public static AuthUrlResponse FromJson(string json) => JsonConvert.DeserializeObject<AuthUrlResponse>(json, Janus.Crestron.BeltaLin.Bindings.Converter.Settings);
-    }
-    public partial class AuthGrantCodeResponse
-    {
-        [JsonProperty("code", NullValueHandling = NullValueHandling.Ignore)]
-        public string Code { get; set; }
-        /// <summary>
-        /// A missing "success" leaves false, which is treated as not yet granted.
-        /// </summary>
-        [JsonProperty("success", NullValueHandling = NullValueHandling.Ignore)]
+        [JsonProperty("success")]
         public bool Success { get; set; }
-    }
 
-    public partial class AuthGrantCodeResponse
-    {
-        public static AuthGrantCodeResponse FromJson(string json) => JsonConvert.DeserializeObject<AuthGrantCodeResponse>(json, Janus.Crestron.BeltaLin.Bindings.Converter.Settings);
+        [JsonProperty("url")]
+        public string URL { get; set; } 
+
+        /// <summary>
+        /// A missing "success" field deserialises as false.
+        /// </summary>
+        public static AuthUrlResponse FromJson(string json)
+        {
+            try
+            {
+                AuthUrlResponse response = JsonConvert.DeserializeObject<AuthUrlResponse>(json);
+
+                return response;
+            }
+            catch (Exception e)
+            {
+                DBG.e(string.Format("AuthUrlResponse FromJson {0}", e.ToString()));
+                return null;
+            }
+        }
+
+        public string ToJson()
+        {
+            try
+            {
+                string json = JsonConvert.SerializeObject(this, Formatting.None, new JsonSerializerSettings
+                {
+                    NullValueHandling = NullValueHandling.Ignore,
+                });
+
+                return json;
+            }
+            catch (Exception e)
+            {
+                DBG.e(string.Format("AuthUrlResponse ToJson {0}", e.ToString()));
+                return null;
+            }
+        }
     }
 }

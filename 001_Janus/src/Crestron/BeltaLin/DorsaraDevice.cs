@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using Janus.Data.Models;
 using System;
 using Crestron.SimplSharp;
 using System.Diagnostics;

@@ -7,7 +7,6 @@ using Janus.Debug;
 using Crestron.SimplSharp;
 
 using Newtonsoft.Json;
-using Janus.Global;
 
 using Crestron.SimplSharpPro;                       	// For Basic SIMPL#Pro classes
 

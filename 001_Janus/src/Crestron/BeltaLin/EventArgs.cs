@@ -2,63 +2,102 @@ using System;
 
 namespace Janus.Crestron.BeltaLin
 {
-    /// <summary>
-    /// Carries the handler's connect state values; Int16.MaxValue means connected.
-    /// </summary>
+    public class UserAttributesEventArgs : EventArgs
+    {
+        public UserAttributesEventArgs()
+            : base()
+        {
+        }
+        //Public Properties
+        public string attributeId { get; set; }
+        public string stringAttributeValue { get; set; }
+        public bool boolAttributeValue { get; set; }
+        public ushort intAttributeValue { get; set; }
+    }
+
+    public class XmlEvent : EventArgs
+    {
+        public string ExtentionId;
+        public string Body;
+
+        public XmlEvent(string extention, string body)
+        {
+            ExtentionId = extention;
+            Body = body;
+        }
+    }
+
     public class ConnectionStatusEventArgs : EventArgs
     {
-        public int State { get; set; }
-        public int Previous { get; set; }
-        public ConnectionStatusEventArgs(int state, int previous)
+        public int NewState;
+        public int OldState;
+
+        public ConnectionStatusEventArgs(int newState, int oldState)
         {
-            State = state;
-            Previous = previous;
+            NewState = newState;
+            OldState = oldState;
         }
     }
+
     public class ExtensionDeviceAvailableEventArgs : EventArgs
     {
-        public string Name { get; set; }
-        public string DriverInstanceName { get; set; }
-        public int RoomId { get; set; }
+        public string ExtensionId;
+        public string ExtensionName;
+        public int RoomId;
 
-        public ExtensionDeviceAvailableEventArgs(string newName, string newDriverInstanceName, int newRoomId)
+        public ExtensionDeviceAvailableEventArgs(string extensionId, string extensionName, int roomId)
         {
-            Name = newName;
-            DriverInstanceName = newDriverInstanceName;
-            RoomId = newRoomId;
-        }
-    }
-    public class ExtensionDeviceUnavailableEventArgs : EventArgs
-    {
-        public ExtensionDeviceUnavailableEventArgs()
-        {
-        }
-    }
-    /// <summary>
-    /// A RoomId of -1 means the update covers the whole home; the roomId constructor always reports
-    /// Status true.
-    /// </summary>
-    public class UpdateReceivedEventArgs : EventArgs
-    {
-        public bool Status { get; set; }
-        public int RoomId { get; set; }
-        public UpdateReceivedEventArgs(bool status)
-        {
-            Status = status;
-            RoomId = -1;
-        }
-        public UpdateReceivedEventArgs(int roomId)
-        {
-            Status = true;
+            ExtensionId = extensionId;
+            ExtensionName = extensionName;
             RoomId = roomId;
         }
     }
+
+    public class ExtensionDeviceUnavailableEventArgs : EventArgs
+    {
+        public bool RemoveAll;
+        public string ExtensionId;
+
+        public ExtensionDeviceUnavailableEventArgs(string extensionId)
+        {
+            RemoveAll = false;
+            ExtensionId = extensionId;
+        }
+
+        public ExtensionDeviceUnavailableEventArgs()
+        {
+            RemoveAll = true;
+            ExtensionId = null;
+        }
+    }
+
+    public class UpdateReceivedEventArgs : EventArgs
+    {
+        public bool Online;
+        public bool UpdateAll;
+        public int RoomId;
+
+        public UpdateReceivedEventArgs(bool online)
+        {
+            Online = online;
+            UpdateAll = true;
+        }
+
+        public UpdateReceivedEventArgs(int roomId)
+        {
+            Online = true;
+            UpdateAll = false;
+            RoomId = roomId;
+        }
+    }
+
     public class PropertiesChangedEventArgs : EventArgs
     {
-        public string TemperatureScale { get; set; }
-        public PropertiesChangedEventArgs(string newTemperatureScale)
+        public string TemperatureScale;
+
+        public PropertiesChangedEventArgs(string temperatureScale)
         {
-            TemperatureScale = newTemperatureScale;
+            TemperatureScale = temperatureScale;
         }
     }
 }

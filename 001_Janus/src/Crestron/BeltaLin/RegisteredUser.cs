@@ -1,25 +1,59 @@
 using System;
-
 using Newtonsoft.Json;
+using Janus.Utils;
 
 namespace Janus.Crestron.BeltaLin
 {
-    public partial class RegisteredUser
-    {
-        [JsonProperty("email", NullValueHandling = NullValueHandling.Ignore)]
-        public string Email { get; set; }
+  public class RegisteredUser
+  {
+    protected static readonly Debug.Debug DBG = new Debug.Debug(typeof(RegisteredUser).FullName);
 
-        [JsonProperty("tenant", NullValueHandling = NullValueHandling.Ignore)]
-        public string Tenant { get; set; }
+    [JsonProperty("email")]
+    public string Email { get; set; }
 
-        /// <summary>
-        /// Email is used as the user path segment in every gateway URL.
-        /// </summary>
-        [JsonProperty("username", NullValueHandling = NullValueHandling.Ignore)]
-        public string Username { get; set; }
-    }
-    public partial class RegisteredUser
+    [JsonProperty("level")]
+    public string Level { get; set; }
+
+    [JsonProperty("tenant", NullValueHandling = NullValueHandling.Ignore)]
+    public string Tenant { get; set; }
+
+    /// <summary>
+    /// Email is used as the user path segment in every gateway URL.
+    /// </summary>
+    [JsonProperty("username", NullValueHandling = NullValueHandling.Ignore)]
+    public string Username { get; set; }
+
+    public static RegisteredUser FromJson(string json)
     {
-        public static RegisteredUser FromJson(string json) => JsonConvert.DeserializeObject<RegisteredUser>(json, Janus.Crestron.BeltaLin.Bindings.Converter.Settings);
+      try
+      {
+        var ret = JsonConvert.DeserializeObject<RegisteredUser>(json);
+        return ret;
+      }
+      catch (Exception e)
+      {
+        DBG.e($"RegisteredUser FromJson {e.ToString()}");
+        return null;
+      }
     }
+
+    public string ToJson()
+    {
+      try
+      {
+        var settings = new JsonSerializerSettings
+        {
+          NullValueHandling = NullValueHandling.Ignore,
+        };
+
+        var ret = JsonConvert.SerializeObject(this, Formatting.None, settings);
+        return ret;
+      }
+      catch (Exception e)
+      {
+        DBG.e($"RegisteredUser ToJson {e.ToString()}");
+        return null;
+      }
+    }
+  }
 }
