@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Crestron.SimplSharp;
 using Crestron.SimplSharp.WebScripting;
-using Crestron.RAD.Common.Enums;
 using Crestron.RAD.Common.Interfaces;
 using Crestron.RAD.Common.Transports;
 using Crestron.RAD.Common.BasicDriver;
@@ -119,23 +118,6 @@ namespace PlatformSolution
             }
 
             base.Dispose();
-        }
-    }
-
-    public class GenericTransport : ATransportDriver
-    {
-        public override void SendMethod( string message, object[] paramaters )
-        {
-            // nothing to send
-        }
-        public override void Start()
-        {
-            if ( ConnectionChanged != null ) ConnectionChanged( true );
-        }
-
-        public override void Stop()
-        {
-            if ( ConnectionChanged != null ) ConnectionChanged( false );
         }
     }
 }
