@@ -1,4 +1,5 @@
 using System;
+using System.Net;
 using System.Text.RegularExpressions;
 using Crestron.SimplSharp;                          				// For Basic SIMPL# Classes
 

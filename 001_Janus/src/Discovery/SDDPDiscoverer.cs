@@ -67,7 +67,7 @@ namespace Janus.Discovery
         _discoveryOn = true;
         _search();
       }
-      else if (Socket.J_SocketStatus.UNKNOWN == status)
+      else if (Socket.J_SocketStatus.DISCONNECTED == status)
       {
         _discoveryOn = false;
         _stopPollingTimer();
