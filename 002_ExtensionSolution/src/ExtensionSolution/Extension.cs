@@ -2,17 +2,16 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using Crestron.RAD.Common.Interfaces.ExtensionDevice;
 using Crestron.RAD.DeviceTypes.ExtensionDevice;
 using Crestron.RAD.Common.Interfaces;
 using Crestron.SimplSharp;                                  // For Basic SIMPL# Classes
 using Crestron.RAD.Common.BasicDriver;
-using Crestron.RAD.Common.Interfaces.Cloud;
 using Crestron.RAD.DeviceTypes.Gateway;
 using Crestron.RAD.Common.Attributes.Programming;
 using Janus.ExtensionUI;
 using Janus.Crestron.BeltaLin;
-using Janus.Utilities;
+using PlatformSolution;
+using System.Collections.ObjectModel;
 using System.Text.RegularExpressions;
 using Debug = Janus.Debug.Debug;
 

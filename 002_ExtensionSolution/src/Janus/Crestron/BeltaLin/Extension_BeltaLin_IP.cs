@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 
 using Crestron.RAD.Common.Interfaces;
-using Crestron.RAD.Common.Interfaces.Logging;
 using Crestron.RAD.Common.BasicDriver;
 using Crestron.RAD.Common;
 using Crestron.RAD.Common.Attributes.Programming;
-using Crestron.RAD.Common.Transport;
 using Crestron.RAD.DeviceTypes.Gateway;
 using ExtensionSolution;
 

@@ -1,5 +1,4 @@
 using Crestron.SimplSharp;
-using Crestron.RAD.Common.Enums;
 using Crestron.RAD.Common.Interfaces;
 using Crestron.RAD.Common.BasicDriver;
 using Crestron.RAD.Common.Transports;
