@@ -309,7 +309,7 @@ namespace Janus.Crestron.BeltaLin
         public DorsaraDevice GetDevice(string deviceId)
         {
             DorsaraHome home = GetHome();
-            if (home == null)
+            if (home == null || deviceId == null)
             {
                 return null;
             }
