@@ -61,7 +61,7 @@ public sealed class CloudFixture : IDisposable
         _process.OutputDataReceived += (s, e) => { };
         _process.BeginOutputReadLine();
         _process.BeginErrorReadLine();
-        Assert.True(Support.WaitFor(() => { try { using (new TcpClient("127.0.0.1", 443)) return true; } catch (SocketException) { return false; } }, 20000), "cloud stand-in did not start");
+        Assert.True(Support.WaitFor(() => { try { using (new TcpClient("127.0.0.1", 443)) return true; } catch (SocketException) { return false; } }, 20000) && !_process.HasExited, "cloud stand-in did not start (is another one on port 443?)");
     }
 
     public void Dispose()
