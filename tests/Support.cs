@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using Xunit;
@@ -58,10 +57,11 @@ public sealed class CloudFixture : IDisposable
         var start = new ProcessStartInfo("dotnet", new[] { dll, HomesFile }) { RedirectStandardOutput = true, RedirectStandardError = true };
         start.Environment["CLOUD_TOKEN_LIFETIME"] = "3600";
         _process = Process.Start(start);
-        _process.OutputDataReceived += (s, e) => { };
+        bool listening = false;
+        _process.OutputDataReceived += (s, e) => { if (e.Data != null && e.Data.Contains("Now listening on")) listening = true; };
         _process.BeginOutputReadLine();
         _process.BeginErrorReadLine();
-        Assert.True(Support.WaitFor(() => { try { using (new TcpClient("127.0.0.1", 443)) return true; } catch (SocketException) { return false; } }, 20000) && !_process.HasExited, "cloud stand-in did not start (is another one on port 443?)");
+        Assert.True(Support.WaitFor(() => listening || _process.HasExited, 20000) && listening, "cloud stand-in did not start (is another one on port 443?)");
     }
 
     public void Dispose()
