@@ -68,12 +68,13 @@ namespace PlatformSolution
 
             _instance.ExtensionDeviceUnavailable += (object sender, ExtensionDeviceUnavailableEventArgs args) =>
             {
-                // A remove-all request deregisters every paired device but leaves the dictionary
-                // entries in place.
+                // A remove-all request deregisters every paired device and forgets them, so a
+                // later pick of the same home announces them again.
                 if ( args.RemoveAll ) {
                     foreach ( PDRIVER pd in _pairedExtensions.Values ) {
                         RemovePairedExtensionDevice( pd );
                     }
+                    _pairedExtensions.Clear();
                 } else {
                     if ( null != args.ExtensionId ) _removeExtensionDevice( args.ExtensionId ); 
                 }
