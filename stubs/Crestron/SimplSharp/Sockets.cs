@@ -1,5 +1,6 @@
 // Stand-in for Crestron's SIMPL# CrestronSockets: UDPServer hands on to System.Net.Sockets.UdpClient (binds
-// the local port, joins the group of a multicast address, sends to the address given); SecureTCPClient to
+// the local port, joins the group of a multicast address on the processor's adapter and multicasts through
+// it, sends to the address given); SecureTCPClient to
 // TcpClient with System.Net.Security.SslStream.
 using System;
 using System.Net;
@@ -52,7 +53,13 @@ namespace Crestron.SimplSharp.CrestronSockets
             var address = Remote.Address;
             if ((address.GetAddressBytes()[0] & 0xF0) == 0xE0)
             {
-                try { _udp.JoinMulticastGroup(address); }
+                // The processor's adapter is the one with its address setting (127.0.0.1 by default).
+                var local = IPAddress.Parse(CrestronEthernetHelper.Address);
+                try
+                {
+                    _udp.Client.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastInterface, local.GetAddressBytes());
+                    _udp.JoinMulticastGroup(address, local);
+                }
                 catch (SocketException) { }
             }
             return SocketErrorCodes.SOCKET_OK;
