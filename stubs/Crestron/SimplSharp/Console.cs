@@ -1,10 +1,6 @@
-// Stand-in for Crestron's SIMPL# CrestronConsole: prints to stdout; the IPCONFIG console command is
-// answered from this machine's interfaces (System.Net.NetworkInformation).
+// Stand-in for Crestron's SIMPL# CrestronConsole: prints to stdout; the IPCONFIG console command shows the
+// processor's adapter (its address setting and MAC).
 using System;
-using System.Linq;
-using System.Net.NetworkInformation;
-using System.Net.Sockets;
-using System.Text;
 
 namespace Crestron.SimplSharp
 {
@@ -19,18 +15,8 @@ namespace Crestron.SimplSharp
         {
             if (!command.Equals("IPCONFIG", StringComparison.OrdinalIgnoreCase))
                 return false;
-            var text = new StringBuilder();
-            var nics = NetworkInterface.GetAllNetworkInterfaces()
-                .Where(n => n.NetworkInterfaceType != NetworkInterfaceType.Loopback && n.OperationalStatus == OperationalStatus.Up);
-            foreach (var nic in nics)
-                foreach (var ip in nic.GetIPProperties().UnicastAddresses.Where(a => a.Address.AddressFamily == AddressFamily.InterNetwork))
-                {
-                    text.AppendLine(string.Format("Ethernet Adapter [{0}]:", nic.Name));
-                    text.AppendLine("   IP Address . . . . . . . . : " + ip.Address);
-                    text.AppendLine("   Subnet Mask  . . . . . . . : " + ip.IPv4Mask);
-                    text.AppendLine("   MAC Address  . . . . . . . : " + CrestronEthernetHelper.MacOf(nic));
-                }
-            response = text.ToString();
+            response = string.Format("Ethernet Adapter [LAN]:\r\n   IP Address . . . . . . . . : {0}\r\n   MAC Address  . . . . . . . : {1}\r\n",
+                CrestronEthernetHelper.Address, CrestronEthernetHelper.GetEthernetParameter(CrestronEthernetHelper.ETHERNET_PARAMETER_TO_GET.GET_MAC_ADDRESS, 0));
             return true;
         }
     }

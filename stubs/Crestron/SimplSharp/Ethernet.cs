@@ -17,8 +17,8 @@ namespace Crestron.SimplSharp
         {
             if (parameter == ETHERNET_PARAMETER_TO_GET.GET_CURRENT_IP_ADDRESS)
                 return Address;
-            var nic = NetworkInterface.GetAllNetworkInterfaces().Where(n => n.NetworkInterfaceType != NetworkInterfaceType.Loopback)
-                .OrderBy(n => n.OperationalStatus != OperationalStatus.Up).FirstOrDefault();
+            var nic = NetworkInterface.GetAllNetworkInterfaces().OrderBy(n => n.NetworkInterfaceType == NetworkInterfaceType.Loopback)
+                .ThenBy(n => n.OperationalStatus != OperationalStatus.Up).FirstOrDefault();
             return nic == null ? "" : MacOf(nic);
         }
 
