@@ -146,7 +146,7 @@ namespace Janus.Components
       {
         if (Scale == ScaleType.LOGARITHMIC)
         {
-          return (int)Maths.ConvertFromLogarithmicDecibelScale(Level, MinLevel, MaxLevel, 0, 65535);
+          return (int)Maths.ConvertFromLogarithmicDecibelScale(Level, 0, 65535, MinLevel, MaxLevel);
         }
         else
         {
