@@ -342,7 +342,7 @@ namespace Janus.Poller
 					data.Index = (data.Index == queue.Count () - 1 ? 0 : data.Index + 1);
 					pmi = queue [data.Index];
                   
-					if (data.Index == data.LastIndex)
+					if (data.Index == data.LastIndex || data.LastIndex < 0)
 					{
 						data.DoneAll = true;
 						cycleComplete = _checkCycleComplete ();                        
