@@ -92,8 +92,14 @@ static class Program
                         Console.WriteLine("{0} \"{1}\" ({2}){3}", m.Name, Label(d, m.Name), string.Join(", ", m.GetParameters().Select(Parameter)), Offered(d, m) ? "" : " not offered");
                     break;
                 case "run": RunOperation(Split(rest, 3)); break;
-                case "xml": ((PlatformProtocol)Platform.Protocol).UpdateExtensionXML(Split(rest, 2)[0], File.ReadAllText(Split(rest, 2)[1])); break;
-                case "translation": ((PlatformProtocol)Platform.Protocol).UpdateExtensionTranslation(Split(rest, 2)[0], File.ReadAllText(Split(rest, 2)[1])); break;
+                case "xml":
+                    a = Split(rest, 2);
+                    ((PlatformProtocol)Platform.Protocol).UpdateExtensionXML(a[0], File.ReadAllText(a[1]));
+                    break;
+                case "translation":
+                    a = Split(rest, 2);
+                    ((PlatformProtocol)Platform.Protocol).UpdateExtensionTranslation(a[0], File.ReadAllText(a[1]));
+                    break;
                 case "quit": Platform.Dispose(); return false;
                 default: Console.WriteLine(Help); break;
             }
