@@ -217,6 +217,8 @@ namespace ExtensionSolution
             DeviceProtocol = protocol;
             DeviceProtocol.Initialize(DriverData);
             protocol.UserAttributeChanged += onUserAttributeChanged;
+            // The platform pairs the extension once the selected home's rooms are known: load the room before the device translations and the UI are made
+            retrieveRoomDetails();
             _translations = createTranslations();
             RaiseLanguageTranslationsChangedEvent();
             // Ensure the UI has been eventualy bound to 'uiBound' if the Bind has happened before the protocol was initialised
@@ -225,6 +227,8 @@ namespace ExtensionSolution
             } else {
                 BindToUI();
             }
+            // The colours seen now are the first sighting, so a change at the next poll fires its event
+            fireRoomEvents();
 
             Commit();
         }        
