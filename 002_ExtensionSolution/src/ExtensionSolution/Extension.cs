@@ -99,6 +99,7 @@ namespace ExtensionSolution
                                 DBG.i(string.Format("Extension {0}: room not found", _roomId));
                                 _jsonRoomDetails = "";
                                 setTileProperties();
+                                SetConnectionStatus(_instance.Operational);
                             }
                         }
                     };
@@ -247,6 +248,7 @@ namespace ExtensionSolution
             {
                 _ui.Tile.Icon = airQualityIcon("", "tile");
                 _ui.Tile.Status = "Disconnected";
+                Commit();
             }
             else
             {
