@@ -609,7 +609,7 @@ namespace ExtensionSolution
         /// "Unknown".
         /// </summary>
         private string airQualityVerbiage(string color, string field) {
-            string verbiage = color.ToLower() switch
+            string verbiage = color?.ToLower() switch
             {
                 "green" => "Fresh Air",
                 "yellow" => "Above Level",
