@@ -14,6 +14,7 @@ using Janus.Persist;
 using Newtonsoft.Json.Linq;
 using PlatformSolution;
 using Xunit;
+using static Host;
 
 /// <summary>
 /// The platform driver as the host runs it (stubs/CrestronHome): Initialize and the setup link (P1), the
@@ -31,59 +32,6 @@ public class PlatformTests
         DataStore store = new DataStore("BeltaLin_DataStore");
         foreach (string key in new[] { "AuthState", "RegisteredUser", "SelectedHome", "TemperatureScale" })
             store.DeleteValue(key);
-    }
-
-    /// <summary>The host's part, as stubs/CrestronHome does it.</summary>
-    sealed class Host : IDisposable
-    {
-        public readonly Platform_BeltaLin_IP Platform = new Platform_BeltaLin_IP { Id = 1 };
-        public readonly Dictionary<string, AExtensionDevice> Devices = new Dictionary<string, AExtensionDevice>();
-
-        public Host(bool driverPath = true)
-        {
-            if (driverPath) Platform.DriverPath = Path.GetDirectoryName(typeof(Platform_BeltaLin_IP).Assembly.Location);
-            Platform.Initialize();
-            Platform.Protocol.PairedDeviceAdded += (info, device) => { lock (Devices) Devices[info.Id] = device; ((Extension)device).Initialize(); };
-            Platform.Protocol.PairedDeviceRemoved += id => { lock (Devices) Devices.Remove(id); };
-        }
-
-        public PlatformProtocol Protocol { get { return (PlatformProtocol)Platform.Protocol; } }
-
-        public string[] Ids { get { lock (Devices) return Devices.Keys.OrderBy(k => k).ToArray(); } }
-
-        public void Dispose() { Platform.Dispose(); }
-    }
-
-    /// <summary>A request to the processor's web server sent as written (dot segments kept): status, body and the whole response.</summary>
-    static (int Status, string Body, string Response) Cws(string method, string path, string body = "")
-    {
-        using (var client = new TcpClient("127.0.0.1", 80))
-        {
-            NetworkStream stream = client.GetStream();
-            byte[] request = Encoding.UTF8.GetBytes(string.Format("{0} /cws/brarodex/{1} HTTP/1.0\r\nHost: 127.0.0.1\r\nContent-Length: {2}\r\n\r\n{3}",
-                method, path, Encoding.UTF8.GetByteCount(body), body));
-            stream.Write(request, 0, request.Length);
-            string response = new StreamReader(stream).ReadToEnd();
-            return (int.Parse(response.Split(' ')[1]), response.Substring(response.IndexOf("\r\n\r\n") + 4), response);
-        }
-    }
-
-    static JObject Api(string command) { return JObject.Parse(Cws("GET", "api/" + command).Body); }
-
-    /// <summary>The user follows the setup page's sign-in link and is sent back to the page, which asks trigger_auth_check.</summary>
-    static void SignIn()
-    {
-        string url = null;
-        Assert.True(Support.WaitFor(() => (url = (string)Api("get_auth_state")["url"]) != null));
-        using (var browser = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }))
-            Assert.Equal("http://127.0.0.1/cws/brarodex/webview/index.html", browser.GetAsync(url).Result.Headers.Location.ToString());
-        Cws("GET", "api/trigger_auth_check");
-        Assert.True(Support.WaitFor(() => (string)Api("get_auth_state")["state"] == "4" && Api("get_user_homes_list")["homes"].Any()));
-    }
-
-    static JObject PickHome(string homeId)
-    {
-        return JObject.Parse(Cws("POST", "api/set_user_home", "{\"homeId\": \"" + homeId + "\"}").Body);
     }
 
     // ---- P1 Initialize ----
