@@ -13,5 +13,5 @@ if [ ! -f server.crt ]; then
     echo "subjectAltName=DNS:localhost,IP:127.0.0.1$(printf ',DNS:%s' $hosts)" > san.ext
     openssl x509 -req -in server.csr -CA ca.crt -CAkey ca.key -CAcreateserial -days 3650 -extfile san.ext -out server.crt
 fi
-cp ca.crt /usr/local/share/ca-certificates/cloud-stand-in-$(openssl x509 -noout -hash -in ca.crt).crt
+cp ca.crt /usr/local/share/ca-certificates/cloud-stand-in-$(sha256sum ca.crt | cut -c1-16).crt
 update-ca-certificates
