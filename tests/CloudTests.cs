@@ -31,10 +31,7 @@ public class CloudTests : IDisposable
     public CloudTests(CloudFixture cloud)
     {
         _cloud = cloud;
-        File.WriteAllText(_cloud.HomesFile, SampleHomes);
-        DataStore store = new DataStore("BeltaLin_DataStore");
-        foreach (string key in new[] { "AuthState", "RegisteredUser", "SelectedHome", "TemperatureScale" })
-            store.DeleteValue(key);
+        _cloud.Reset();
     }
 
     public void Dispose()

@@ -7,7 +7,6 @@ using Crestron.RAD.Common.BasicDriver;
 using Crestron.RAD.DeviceTypes.ExtensionDevice;
 using ExtensionSolution;
 using Janus.Crestron.BeltaLin;
-using Janus.Persist;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using static Host;
@@ -31,10 +30,7 @@ public class ExtensionTests
     public ExtensionTests(CloudFixture cloud)
     {
         _cloud = cloud;
-        File.WriteAllText(_cloud.HomesFile, SampleHomes);
-        DataStore store = new DataStore("BeltaLin_DataStore");
-        foreach (string key in new[] { "AuthState", "RegisteredUser", "SelectedHome", "TemperatureScale" })
-            store.DeleteValue(key);
+        _cloud.Reset();
     }
 
     /// <summary>The committed values of the keys, as text joined by " | " ("-" for a key never set).</summary>

@@ -10,7 +10,6 @@ using Crestron.RAD.DeviceTypes.ExtensionDevice;
 using ExtensionSolution;
 using Janus.Crestron.BeltaLin;
 using Janus.Crestron.BeltaLin.IP;
-using Janus.Persist;
 using Newtonsoft.Json.Linq;
 using PlatformSolution;
 using Xunit;
@@ -29,9 +28,7 @@ public class PlatformTests
 
     public PlatformTests(CloudFixture cloud)
     {
-        DataStore store = new DataStore("BeltaLin_DataStore");
-        foreach (string key in new[] { "AuthState", "RegisteredUser", "SelectedHome", "TemperatureScale" })
-            store.DeleteValue(key);
+        cloud.Reset();
     }
 
     // ---- P1 Initialize ----

@@ -75,6 +75,15 @@ public sealed class CloudFixture : IDisposable
         Assert.True(Support.WaitFor(() => listening || _process.HasExited, 20000) && listening, "cloud stand-in did not start (is another one on port 443?)");
     }
 
+    /// <summary>Back to the sample homes, and a data store holding nothing of BeltaLin's.</summary>
+    public void Reset()
+    {
+        File.WriteAllText(HomesFile, File.ReadAllText(Path.Combine(Support.Root, "stubs/Cloud/homes.json")));
+        var store = new Janus.Persist.DataStore("BeltaLin_DataStore");
+        foreach (string key in new[] { "AuthState", "RegisteredUser", "SelectedHome", "TemperatureScale" })
+            store.DeleteValue(key);
+    }
+
     public void Dispose()
     {
         _process.Kill();
