@@ -68,7 +68,7 @@ public class PlatformTests
 
     [Theory]
     [InlineData("GET", "api/get_auth_state", 200, "{\"state\":\"0\",\"url\":")]
-    [InlineData("GET", "api/unauthorize", 200, "{\"state\":\"0\",\"url\":null}")]
+    [InlineData("GET", "api/unauthorize", 200, "{\"state\":\"0\",\"url\":")]
     [InlineData("GET", "api/get_user_homes_list", 200, "{\"homes\": [], \"homeId\": \"\"}")]
     [InlineData("GET", "api/sign_in", 404, "Unrecognised Command")]
     [InlineData("POST", "api/get_auth_state", 404, "Unrecognised Command")]

@@ -30,6 +30,9 @@ static class Support
     {
         // The Crestron stand-in keeps its data store here instead of beside the test binaries.
         Environment.SetEnvironmentVariable("CRESTRON_NVRAM", Path.Combine(Temp, "NVRAM"));
+        // Tests block pool threads while they wait; on a machine with few cores the timers of the code
+        // under test would otherwise wait for the pool to grow.
+        ThreadPool.SetMinThreads(32, 32);
     }
 
     /// <summary>Polls until the condition holds or the time runs out; returns the condition.</summary>
