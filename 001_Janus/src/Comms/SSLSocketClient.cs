@@ -125,8 +125,8 @@ namespace Janus.Comms
         public void Connect()
         {
 
-            // On the first call the client is created from the values stored by Initialise; later
-            // calls reuse that client.
+            // The client is created from the values stored by Initialise when there is none (first
+            // call, or after the socket dropped); later calls reuse it.
             if (_client == null)
             {
                 ConnectTo(_host, _port, _bufferSize);
@@ -244,9 +244,10 @@ namespace Janus.Comms
                     break;
                 default:
                     socketStatus = J_SocketStatus.DISCONNECTED;
-                    // The client is disposed on any other status but the reference is kept, so
-                    // later Connect calls reuse the disposed object.
+                    // The client is disposed on any other status and dropped, so a later Connect
+                    // creates a new one.
                     _client.Dispose();
+                    _client = null;
                     break;
             }
 

@@ -47,7 +47,9 @@ namespace Janus.Comms
 		{
 			DBG.d("Connect to: " + host + ":" + port + " with a buffer of: " + bufferSize + " bytes");
 
-			// A second call replaces the server without disabling the earlier one.
+			// A second call releases the earlier server before replacing it.
+			if (_client != null)
+				_client.Dispose();
 			_client = new UDPServer(host, port, bufferSize);
 			_client.EnableUDPServer();
 			// Only one receive is queued here; each callback queues the next, so receiving
