@@ -96,6 +96,22 @@ public class PollerTests
     }
 
     [Fact]
+    public void ReAddingAPolledTagKeepsTheRoundsPlaceAndChangesFromAnotherThreadAreSafe()
+    {
+        var poller = new Poller();
+        foreach (string tag in new[] { "A", "B", "C" }) poller.Add(null, tag, Poller.PRIORITY_HIGH, Poller.POLL_REPEAT);
+        Assert.Equal("A B", Polls(poller, 2));
+        poller.Add(null, "A", Poller.PRIORITY_HIGH, Poller.POLL_REPEAT); // moves to the end: B C A
+        Assert.Equal("C A| B C A|", Polls(poller, 5));
+
+        bool done = false;
+        var changer = new Thread(() => { while (!Volatile.Read(ref done)) { poller.Add(null, "X", Poller.PRIORITY_HIGH, Poller.POLL_REPEAT); poller.Remove("X"); } });
+        changer.Start();
+        try { for (int i = 0; i < 200000; i++) Assert.NotNull(poller.GetNextPollMessage()); }
+        finally { Volatile.Write(ref done, true); changer.Join(); }
+    }
+
+    [Fact]
     public void CyclesStillCompleteAfterAQueueRetiredAllItsPolls()
     {
         var poller = new Poller(1, 1);
@@ -239,9 +255,9 @@ public class StringHelpersAndMathsTests
     [Theory]
     [InlineData("1-3,7", "1,2,3,7")]
     [InlineData("5", "5")]
-    [InlineData("2-5", "")]      // a lone range is not read
+    [InlineData("2-5", "2,3,4,5")]
     [InlineData("5-2,1-,1", "1")] // reversed and open ranges are skipped
-    [InlineData("4,4", "4,4")]   // duplicates go only from three entries up
+    [InlineData("4,4", "4")]
     [InlineData("1,1,2", "1,2")]
     [InlineData(null, "")]
     public void RangeToListExpandsCommaSeparatedRanges(string text, string expected)

@@ -218,6 +218,9 @@ namespace Janus.Poller
                     }
 
                     q.RemoveAt(oldIndex);
+
+                    if (data.Index >= oldIndex && data.Index >= 0) { data.Index--; }
+                    if (data.LastIndex >= oldIndex && data.LastIndex >= 0) { data.LastIndex--; }
                 }
 
                 q.Add(pmi);
@@ -252,32 +255,52 @@ namespace Janus.Poller
 
         public List<PollMessageItem> GetNextPollMessages()
         {
-            var q = _pollQueue[PRIORITY_HIGH];
-            var data = _pollData[PRIORITY_HIGH];
-
-            int useQueue;
-
-            if (_pollQueue[PRIORITY_LOW].Count == 0 || (q.Count() - data.Retired > 0 && _highCount < _weighting))
+            try
             {
-                useQueue = PRIORITY_HIGH;
-            }
-            else
-            {
-                useQueue = PRIORITY_LOW;
-            }
+                _pollerLock.Lock();
 
-            List<PollMessageItem> res = new List<PollMessageItem>();
-            bool cycleComplete = false;
+                var q = _pollQueue[PRIORITY_HIGH];
+                var data = _pollData[PRIORITY_HIGH];
 
-            q = _pollQueue[useQueue];
-            data = _pollData[useQueue];
+                int useQueue;
 
-            if (useQueue == PRIORITY_HIGH && _pollAllHigh)
-            {
-                data.Index = -1;
-                data.DoneAll = false;
+                if (_pollQueue[PRIORITY_LOW].Count == 0 || (q.Count() - data.Retired > 0 && _highCount < _weighting))
+                {
+                    useQueue = PRIORITY_HIGH;
+                }
+                else
+                {
+                    useQueue = PRIORITY_LOW;
+                }
 
-                do
+                List<PollMessageItem> res = new List<PollMessageItem>();
+                bool cycleComplete = false;
+
+                q = _pollQueue[useQueue];
+                data = _pollData[useQueue];
+
+                if (useQueue == PRIORITY_HIGH && _pollAllHigh)
+                {
+                    data.Index = -1;
+                    data.DoneAll = false;
+
+                    do
+                    {
+                        bool completed;
+                        var item = _nextItem(q, data, out completed);
+
+                        if (item != null)
+                        {
+                            res.Add(item);
+                        }
+
+                        cycleComplete = (cycleComplete ? true : completed);
+
+                    } while ((!data.DoneAll) && (!cycleComplete));
+
+                    _highCount++;
+                }
+                else
                 {
                     bool completed;
                     var item = _nextItem(q, data, out completed);
@@ -287,42 +310,31 @@ namespace Janus.Poller
                         res.Add(item);
                     }
 
-                    cycleComplete = (cycleComplete ? true : completed);
+                    cycleComplete = completed;
 
-                } while ((!data.DoneAll) && (!cycleComplete));
+                    if (useQueue == PRIORITY_LOW)
+                    {
+                        _highCount = 0;
+                    }
+                    else
+                    {
+                        _highCount++;
+                    }
+                }
 
-                _highCount++;
+
+                if (cycleComplete)
+                {
+                    _pollCycleComplete = true;
+                    _weighting = _standardWeighting;
+                }
+
+                return res;
             }
-            else
+            finally
             {
-                bool completed;
-                var item = _nextItem(q, data, out completed);
-
-                if (item != null)
-                {
-                    res.Add(item);
-                }
-
-                cycleComplete = completed;
-
-                if (useQueue == PRIORITY_LOW)
-                {
-                    _highCount = 0;
-                }
-                else
-                {
-                    _highCount++;
-                }
+                _pollerLock.Unlock();
             }
-
-
-            if (cycleComplete)
-            {
-                _pollCycleComplete = true;
-                _weighting = _standardWeighting;
-            }
-
-            return res;
         }
 
 		private PollMessageItem _nextItem (List<PollMessageItem> queue, PollData data, out bool cycleComplete)

@@ -17,9 +17,9 @@ namespace Janus.Utils
             var list = new List<int>();
             if (!string.IsNullOrEmpty(text))
             {
-                // Without a comma, only a single plain number is read; a lone range such as "2-5"
-                // yields an empty list.
-                if (text.Contains(","))
+                // A list or a lone range such as "2-5" is read part by part; otherwise only a
+                // single plain number is read.
+                if (text.Contains(",") || text.Contains("-"))
                 {
                     var commaseries = text.Split(new[] { ',' });
 
@@ -63,9 +63,8 @@ namespace Janus.Utils
 
             }
 
-            // Duplicates are only removed when the list holds three or more entries, so "4,4"
-            // stays as two items.
-            if (list.Count > 2)
+            // Duplicates are removed, so "4,4" gives one item.
+            if (list.Count > 1)
             {
                 var distinct = list.Distinct();
                 list = distinct.ToList<int>();
