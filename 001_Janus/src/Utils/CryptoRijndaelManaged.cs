@@ -40,17 +40,19 @@ namespace Janus.Utils
                 {
                     using (var csEncrypt = new global::Crestron.SimplSharp.Cryptography.CryptoStream(msEncrypt, encryptor, global::Crestron.SimplSharp.Cryptography.CryptoStreamMode.Write))
                     {
-                        // The writer must be disposed before FlushFinalBlock so all buffered text
-                        // reaches the crypto stream.
+                        // The writer is flushed before FlushFinalBlock so all buffered text
+                        // reaches the crypto stream; it is disposed only after, as disposing it
+                        // closes the crypto stream.
                         using (var swEncrypt = new StreamWriter(csEncrypt))
                         {
                             swEncrypt.Write(plainText);
+                            swEncrypt.Flush();
+                            // Writes the final padded block; without it the output would be missing
+                            // its last block.
+                            csEncrypt.FlushFinalBlock();
+                            // Read inside the crypto stream's scope, after the final block is flushed.
+                            encrypted = msEncrypt.ToArray();
                         }
-                        // Writes the final padded block; without it the output would be missing
-                        // its last block.
-                        csEncrypt.FlushFinalBlock();
-                        // Read inside the crypto stream's scope, after the final block is flushed.
-                        encrypted = msEncrypt.ToArray();
                     }
                 }
             }

@@ -56,12 +56,5 @@ namespace Crestron.SimplSharp.Cryptography
     {
         public CryptoStream(Stream stream, ICryptoTransform transform, CryptoStreamMode mode)
             : base(stream, transform, (System.Security.Cryptography.CryptoStreamMode)mode) { }
-
-        /// <summary>Does nothing once the final block is written (a writer that closed this stream wrote it).</summary>
-        public new void FlushFinalBlock()
-        {
-            if (!HasFlushedFinalBlock)
-                base.FlushFinalBlock();
-        }
     }
 }
