@@ -58,12 +58,12 @@ public class DebugBroadcasterTests : IDisposable
     public void AttachedAddressGetsLogLinesOnTheBroadcastPortUntilRemoved()
     {
         var log = new Janus.Debug.Debug("Tests.Broadcast");
-        using (UdpClient listener = Udp.Listen("127.0.0.1", 8911))
+        using (UdpClient listener = Udp.Listen("127.0.0.1", 40911))
         {
             try
             {
                 Assert.Contains("\"attach\": \"127.0.0.1\"", Get("?attach=127.0.0.1", HttpStatusCode.OK));
-                Assert.Contains("\"port\": 8911", Get("?port=8911", HttpStatusCode.OK));
+                Assert.Contains("\"port\": 40911", Get("?port=40911", HttpStatusCode.OK));
                 log.e("over udp");
                 Assert.Contains("[E] Tests.Broadcast: over udp\r\n", Udp.Drain(listener));
                 Assert.Contains("\"output\": \"debug level: ", Get("?consolecommand=debug", HttpStatusCode.OK));
@@ -81,6 +81,7 @@ public class DebugBroadcasterTests : IDisposable
     [Fact]
     public void NoValidParameterGives404WithTheCommandsAndOtherMethods501()
     {
+        Get("?port=abc", HttpStatusCode.NotFound);
         string body = Get("?attach=&other=1", HttpStatusCode.NotFound);
         foreach (string command in new[] { "consolecommand", "attach", "remove", "port" })
             Assert.Contains("\"" + command + "\"", body);

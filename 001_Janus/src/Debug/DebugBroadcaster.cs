@@ -51,9 +51,8 @@ namespace Janus.Debug
                             data.Add(new JProperty("output", output));
                             context.Response.StatusCode = 200;
                         }
-                        else if (query.ToLower() == "attach")
+                        else if (query.ToLower() == "attach" && _setUnicastAddress(value, true))
                         {
-                            _setUnicastAddress(value, true);
                             data.Add(new JProperty("attach", value));
                             context.Response.StatusCode = 200;
                         }
@@ -63,10 +62,10 @@ namespace Janus.Debug
                             data.Add(new JProperty("remove", value));
                             context.Response.StatusCode = 200;
                         }
-                        else if (query.ToLower() == "port")
+                        else if (query.ToLower() == "port" && Int32.TryParse(value, out int port))
                         {
-                            _setBroadcastPort(Int16.Parse(value));
-                            data.Add(new JProperty("port", Int16.Parse(value)));
+                            _setBroadcastPort(port);
+                            data.Add(new JProperty("port", port));
                             context.Response.StatusCode = 200;
                         }
                     }
@@ -106,7 +105,7 @@ namespace Janus.Debug
             return output;
         }
 
-        private void _setUnicastAddress(string ipAddress, bool add)
+        private bool _setUnicastAddress(string ipAddress, bool add)
         {
             using (_clientsLock.Acquire("Debug clients"))
             {
@@ -130,10 +129,12 @@ namespace Janus.Debug
                             _udpClients.Remove(ipAddress);
                         }
                     }
+                    return true;
                 }
                 catch (Exception e)
                 {
                     CrestronConsole.PrintLine(String.Format("_setUnicastAddress : Exception - {0}", e));
+                    return false;
                 }
             }
         }
