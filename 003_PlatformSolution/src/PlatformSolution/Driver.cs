@@ -19,12 +19,12 @@ namespace PlatformSolution
         public void ConsoleCommand( string cmd )
         {
             // The first word selects the command: "debug" goes to the debug console, "stage" sets
-            // the stage from the second word.
+            // the stage from the second word (without one, nothing changes).
             String[] words = cmd.ToString().Split( ' ' );
             var first = words[ 0 ].ToLower();
             if ( first.Contains( "debug" ) ) {
                 Debug.ConsoleCommand( words );
-            } else if ( first.Contains( "stage" ) ) {
+            } else if ( first.Contains( "stage" ) && words.Length > 1 ) {
                 PlatformProtocol plat = (PlatformProtocol) Protocol;
                 // Only "qa", in any case, selects qa; every other word selects prod.
                 plat.Stage = ( (words[ 1 ].ToLower() == "qa" ) ? "qa" : "prod");

@@ -99,7 +99,7 @@ namespace PlatformSolution
         }
         /// <summary>
         /// Registers the device with the gateway unless another device with the same id is already
-        /// listed, then records it locally in either case.
+        /// listed, then records it locally in either case; a failed registration records nothing.
         /// </summary>
         private void AddPairedExtensionDevice( PDRIVER pairedDevice )
         {
@@ -129,8 +129,9 @@ namespace PlatformSolution
                         pairedDevice.SetConnectionStatus( true );
                         DBG.w( "Paired device " + id.Id + " registered");
                             
-                    } catch (Exception) {
-                        DBG.w( "Paired device " + id.Id + " apparently already registered");
+                    } catch (Exception ex) {
+                        DBG.e( "Paired device " + id.Id + " not registered: " + ex );
+                        return;
                     }
                 }
                 _pairedExtensions.Add( id.Id, pairedDevice );
@@ -138,8 +139,9 @@ namespace PlatformSolution
         }
         
         /// <summary>
-        /// For an unknown id a temporary extension is built with the id as its name, so the gateway
-        /// registration is still removed.
+        /// The extension is forgotten, so a later announcement registers it again. For an unknown id
+        /// a temporary extension is built with the id as its name, so the gateway registration is
+        /// still removed.
         /// </summary>
         private void _removeExtensionDevice( string extensionId )
         {
@@ -148,6 +150,7 @@ namespace PlatformSolution
 
                 DBG.d( string.Format( "_removeExtensionDevice for {0}, {1}", pd.PairedDeviceInformation.Id, pd.PairedDeviceInformation.Name ) );
                 RemovePairedExtensionDevice( pd );
+                _pairedExtensions.Remove( extensionId );
             } else {
                 DBG.d( string.Format( "_removeExtensionDevice for {0}", extensionId ) );
                 PDRIVER pd = new Extension_BeltaLin_IP( extensionId, extensionId );
