@@ -160,8 +160,8 @@ public class ExtensionTests
     [Theory]
     [InlineData(RoomSensor, "True | Living Room Sensor | True | True | 5")]
     [InlineData(CeilingSensor, "True | Living Room Ceiling Sensor | True | True | Off")]
-    [InlineData("0033819500ff", "False | Select a Device | False | False | 7")]
-    [InlineData(null, "False | Select a Device | False | False | 7")]
+    [InlineData("0033819500ff", "True | Select a Device | False | False | 7")]
+    [InlineData(null, "True | Select a Device | False | False | 7")]
     public void DevicePickerShowsThePickedDeviceAndAnUnknownIdClearsTheSelection(string deviceId, string expected)
     {
         using (var host = new Host())
@@ -193,7 +193,24 @@ public class ExtensionTests
     }
 
     [Fact]
-    public void ThePM25GaugeKeptForADeviceWithoutPM25ReadsUnknown()
+    public void ADeviceThatLeavesTheRoomLeavesThePickerAndItsSelectionGoesToTheFirst()
+    {
+        using (var host = new Host())
+        {
+            SignIn();
+            PickHome("SH#12");
+            AExtensionDevice room = host.Devices[LivingRoom];
+            room.DoCommand("DeviceSelectButton", RoomSensor);
+            EditHomes(homes => Device(homes, RoomSensor).Remove());
+            Poll(host);
+            Assert.Equal("True | Living Room Wall Control | True", Values(room, "DeviceSelectButtonVisible", "DeviceSelectButtonLabel", "LEDBrightnessVisible"));
+            Assert.Equal(new[] { WallControl, "0033819599c2", CeilingSensor },
+                ((Array)room.CommittedValues["DeviceSelectButtonSource"]).Cast<Extension.DeviceInfo>().Select(d => d.Id));
+        }
+    }
+
+    [Fact]
+    public void AMissingColourReadsUnknownWithNoIcon()
     {
         using (var host = new Host())
         {
@@ -204,6 +221,11 @@ public class ExtensionTests
             room.DoCommand("PM25Button");
             Assert.Equal(OperationResultCode.Success, room.DoCommand("DeviceSelectButton", WallControl).Code);
             Assert.Equal("PM2.5 | Unknown | Living Room Wall Control", Values(room, "AirQualityGaugeLabel", "AirQualityGaugeLine2Label", "DeviceSelectButtonLabel"));
+            // A reading the cloud sends without its colour
+            EditHomes(homes => Device(homes, WallControl).Remove("co2Color"));
+            Poll(host);
+            room.DoCommand("CO2Button");
+            Assert.Equal(" | Unknown", Values(room, "CO2ButtonIcon", "AirQualityGaugeLine2Label"));
         }
     }
 

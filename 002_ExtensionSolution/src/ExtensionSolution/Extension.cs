@@ -135,11 +135,19 @@ namespace ExtensionSolution
                 string jsonRoomDetails = roomDetails.ToJson();
                 if (jsonRoomDetails != _jsonRoomDetails || forceRefresh)
                 {
-                    // On initialisation, if it's valid, default the _deviceId to the first device
-                    if (_deviceId == null && _roomDetails.DevicesList.Count > 0) {
+                    // On initialisation, or when the selected device has left the room, default the
+                    // _deviceId to the first device
+                    if (getDeviceById(_deviceId) == null && _roomDetails.DevicesList.Count > 0) {
                         _deviceId = _roomDetails.DevicesList[0].ID;
                     }
                     _jsonRoomDetails = jsonRoomDetails;
+                    // Once the page is bound, the device selection list follows the room's devices
+                    if (_uiBound) {
+                        _deviceSelectButton.Source.Clear();
+                        foreach (DorsaraDevice device in _roomDetails.DevicesList) {
+                            _deviceSelectButton.Source.AddObject(new DeviceInfo(device.Name, device.ID));
+                        }
+                    }
                     setTileProperties();
                     setDeviceProperties();
                     // Events are fired after the UI is updated. fireRoomEvents itself does nothing
@@ -276,6 +284,10 @@ namespace ExtensionSolution
                             _ui.Tile.SecondaryIcon = state ? "icLightsOnRegular" : "icLightsOffRegular";
                         }
                     }
+                    else
+                    {
+                        _ui.Tile.SecondaryIcon = "";
+                    }
                 }
                 else
                 {
@@ -305,8 +317,8 @@ namespace ExtensionSolution
                 DorsaraDevice deviceInfo = getDeviceById(_deviceId);
 
                 // The device picker is only worth showing when there is more than one device to
-                // choose from.
-                _deviceSelectButton.Visible = deviceInfo != null && _roomDetails.DevicesList.Count > 1;
+                // choose from, and stays to pick one again when the selection is cleared.
+                _deviceSelectButton.Visible = _roomDetails.DevicesList.Count > 1;
                 _deviceSelectButton.Label = deviceInfo != null ? deviceInfo.Name : "Select a Device";
 
                 if (deviceInfo != null)
@@ -625,7 +637,7 @@ namespace ExtensionSolution
         /// </summary>
         private string airQualityIcon(string color, string field)
         {
-            string icon = color.ToLower() switch
+            string icon = color?.ToLower() switch
             {
                 "green" => "icRemoteButtonGreen",
                 "yellow" => "icRemoteButtonYellow",
