@@ -62,12 +62,13 @@ namespace Janus.MessageHandler
 
         /// <summary>
         /// Copy constructor; Priority is reset to 0 and the queue timestamp is not copied, so a
-        /// clone reports age 0 until marked again.
+        /// clone reports age 0 until marked again. InhibitTimer is kept.
         /// </summary>
         public MessageItem(MessageItem messageItem)
             : this(messageItem.Message, messageItem.Tag, messageItem.TagBlock, messageItem.Timeout,
                    messageItem.ResponseHandler, messageItem.Retries, 0)
         {
+            InhibitTimer = messageItem.InhibitTimer;
         }
 
         public MessageItem(Object message)

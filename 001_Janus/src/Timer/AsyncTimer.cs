@@ -199,6 +199,9 @@ namespace Janus.Timer
                 {
                     _timerLock.Lock();
 
+                    // Running is set before the timer is armed, so a very short delay that fires
+                    // at once clears it.
+                    _running = true;
                     // Reusing the existing CTimer through Reset avoids creating a new one on each
                     // restart.
                     if(_timer==null) {
@@ -208,9 +211,6 @@ namespace Janus.Timer
                         _myDebug(DBG.d, (Name??"") + ": Resetting timer to delay of: "+time+"ms");
                         _timer.Reset(time);
                     }
-                    // In the one-shot path Running is set after the timer is armed; a very short
-                    // delay could fire and clear it first.
-                    _running = true;
                 }
                 finally
                 {

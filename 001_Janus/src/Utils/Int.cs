@@ -7,7 +7,7 @@ namespace Janus.Utils
     public static Nullable<int> ParseOrNull(string value)
     {
       var parsed = Long.ParseOrNull(value);
-      if (!parsed.HasValue)
+      if (!parsed.HasValue || parsed.Value < int.MinValue || parsed.Value > int.MaxValue)
       {
         return null;
       }

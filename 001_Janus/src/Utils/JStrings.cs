@@ -32,8 +32,8 @@ namespace Janus.Utils
             var t = TimeSpan.FromSeconds(seconds);
             string response;
 
-            // Hours are taken from TimeSpan.Hours, which resets every 24 hours. For example 90000
-            // s gives "1:00:00", and 59 s gives "0:59".
+            // Hours are the whole hours of the duration. For example 90000 s gives "25:00:00",
+            // and 59 s gives "0:59".
             if (seconds < 3600)
             { //less than 1 hour
                 response = string.Format("{0:D}:{1:D2}",
@@ -43,7 +43,7 @@ namespace Janus.Utils
             else
             {
                 response = string.Format("{0:D}:{1:D2}:{2:D2}",
-                        t.Hours,
+                        (int)t.TotalHours,
                         t.Minutes,
                         t.Seconds);
             }

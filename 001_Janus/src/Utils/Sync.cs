@@ -27,12 +27,14 @@ namespace Janus.Utils
             Dispose(false);
         }
         /// <summary>
-        /// Only sets a flag; the critical section itself is not released here.
+        /// Releases the critical section on an explicit Dispose; a finalizer call only sets the flag.
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
             if (!_disposed)
             {
+                if (disposing)
+                    _lock.Dispose();
                 _disposed = true;
             }
         }

@@ -14,9 +14,8 @@ namespace Janus.Utils
         public static ushort? ParseOrNull(string value)
         {
             var v = Long.ParseOrNull(value);
-            // The value is cast without a range check, so out-of-range values wrap; for example
-            // 65536 gives 0.
-            return v == null ? null : (ushort?)v;
+            // An out-of-range value, for example 65536 or -1, gives null.
+            return v == null || v < ushort.MinValue || v > ushort.MaxValue ? null : (ushort?)v;
         }
     }
 }

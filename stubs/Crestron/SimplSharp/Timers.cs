@@ -29,5 +29,7 @@ namespace Crestron.SimplSharp
         public void Enter() { Monitor.Enter(this); }
 
         public void Leave() { Monitor.Exit(this); }
+
+        public void Dispose() { } // a Monitor holds nothing to release
     }
 }

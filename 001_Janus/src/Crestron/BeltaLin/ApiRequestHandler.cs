@@ -69,8 +69,10 @@ namespace Janus.Crestron.BeltaLin
             return;
           }
           byte[] inputData = new byte[context.Request.ContentLength];
-          context.Request.InputStream.Read(inputData, 0, context.Request.ContentLength);
-          var inputString = Encoding.UTF8.GetString(inputData, 0, inputData.Length);
+          int received = 0, count;
+          while (received < inputData.Length && (count = context.Request.InputStream.Read(inputData, received, inputData.Length - received)) > 0)
+            received += count;
+          var inputString = Encoding.UTF8.GetString(inputData, 0, received);
           DBG.d(string.Format("ApiRequestHandler - Received POST {0}, content={1}", command, inputString));
 
           switch (command)

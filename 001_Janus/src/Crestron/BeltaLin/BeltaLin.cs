@@ -654,12 +654,18 @@ namespace Janus.Crestron.BeltaLin
 
         #region API Comms
         /// <summary>
-        /// Each call builds a new client and handler, and the previous handler is not closed here.
-        /// ClearAuthorization and the constructor both reach this point.
+        /// Each call builds a new client and handler; the previous handler is unhooked, closed and
+        /// disposed first. ClearAuthorization and the constructor both reach this point.
         /// </summary>
         public void Connect()
         {
             DBG.d("Connect()");
+            if (_msgHandler != null)
+            {
+                _msgHandler.onConnectStateChanged -= ConnectionStateChanged;
+                _msgHandler.CloseComms();
+                _msgHandler.Dispose();
+            }
             _comms = new HTTPSClient();
             _comms.Initialise("application/json");
             _msgHandler = new DorsaraMsgHandler(this);

@@ -42,7 +42,7 @@ namespace Janus.Crestron.BeltaLin
                 }
                 case "POST":
                 {
-                    if (context.Request.ContentLength < 0)
+                    if (context.Request.ContentLength <= 0)
                     {
                             DBG.d("TestRequestHandler - POST {0} failed - no data");
                             context.Response.StatusCode = 400;
@@ -69,8 +69,11 @@ namespace Janus.Crestron.BeltaLin
                         return;
                     }
 
-                    StreamReader reader = new StreamReader(context.Request.InputStream, Encoding.UTF8);
-                    string json = reader.ReadToEnd();
+                    string json;
+                    using (StreamReader reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
+                    {
+                        json = reader.ReadToEnd();
+                    }
                     DBG.i($"RouteData.Values: {context.Request.RouteData.Values.ToString()}, Url: {context.Request.Url}, Path: {context.Request.Path}");
 
                         switch (resource)
