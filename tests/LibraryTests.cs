@@ -288,7 +288,7 @@ public class ProcessorTests
     {
         Assert.Matches("^([0-9a-f]{2}:){5}[0-9a-f]{2}$", Processor.MacAddress);
         Assert.Equal(Processor.MacAddress.Replace(":", ""), Processor.MacAddressRaw);
-        Assert.Equal(CrestronEthernetHelper.GetEthernetParameter(CrestronEthernetHelper.ETHERNET_PARAMETER_TO_GET.GET_CURRENT_IP_ADDRESS, 0), Processor.IAddress);
+        Assert.Equal(CrestronEthernetHelper.GetEthernetParameter(CrestronEthernetHelper.ETHERNET_PARAMETER_TO_GET.GET_CURRENT_IP_ADDRESS, 0), Processor.IpAddress);
         Assert.Equal(1, Processor.ProgramRuningSlot);
         Assert.Throws<ArgumentException>(() => Processor.GetBroadcastAddress(IPAddress.Loopback, IPAddress.IPv6Loopback));
     }

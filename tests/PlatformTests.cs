@@ -189,6 +189,6 @@ public class PlatformTests
         Assert.Equal(200, Cws("GET", "api/get_auth_state").Status);
         host.Dispose();
         Assert.ThrowsAny<SocketException>(() => Cws("GET", "api/get_auth_state"));
-        Assert.Null(typeof(BeltaLin).GetField("_sharedInsance", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null));
+        Assert.Null(typeof(BeltaLin).GetField("_sharedInstance", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null));
     }
 }

@@ -125,13 +125,13 @@ namespace Janus.Comms
             {
                 // Each subscriber set gets its own fresh byte array, so one cannot change
                 // another's data.
-                var encoding = Comms.BYTE_ENCODING.GetBytes(rx.ToString());
-                _DataRX(this, encoding );
+                var data = Comms.BYTE_ENCODING.GetBytes(rx);
+                _DataRX(this, data );
             }
             if(onReceivedFromNetwork != null)
             {
-                var encoding = Comms.BYTE_ENCODING.GetBytes(rx.ToString());
-                onReceivedFromNetwork(encoding);
+                var data = Comms.BYTE_ENCODING.GetBytes(rx);
+                onReceivedFromNetwork(data);
             }
         }
 

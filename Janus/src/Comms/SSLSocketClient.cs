@@ -277,14 +277,14 @@ namespace Janus.Comms
             {
                 // The incoming buffer is shared and larger than the data, so only the first
                 // numberOfBytesReceived bytes are copied out.
-                Byte[] encoding = myTCPClient.IncomingDataBuffer.Take(numberOfBytesReceived).ToArray();
+                Byte[] data = myTCPClient.IncomingDataBuffer.Take(numberOfBytesReceived).ToArray();
 
                 try
                 {
-                    Raise_RX(this, encoding);
+                    Raise_RX(this, data);
                     if (onReceivedFromNetwork != null)
                     {
-                        onReceivedFromNetwork(encoding);
+                        onReceivedFromNetwork(data);
                     }
                 }
                 catch (Exception e)

@@ -41,7 +41,7 @@ namespace Janus.Comms
 		{
 		}
 
-		#region impalment athos socket 
+		#region Socket connection
 
 		public override void ConnectTo(string host, int port, int bufferSize)
 		{
@@ -76,28 +76,28 @@ namespace Janus.Comms
 
 		#endregion
 
-		#region implement athos sockets
+		#region Socket sending
 
 		public override void SendData(byte[] theData)
 		{
-			var rxBytes = 0;
+			var sentBytes = 0;
 
 			// Throws if ConnectTo has not run, since _client is still null.
 			SocketErrorCodes result = _client.SendData(theData, theData.Length);
 
 			if (result == SocketErrorCodes.SOCKET_OK)
-				rxBytes = theData.Length;
+				sentBytes = theData.Length;
 			else DBG.e("UDP Error: " + result.ToString());
 
-			DBG.d("Synchronous sent " + rxBytes + " bytes");
+			DBG.d("Synchronous sent " + sentBytes + " bytes");
 
 			// Raised on failure as well, with a count of zero.
-			Raise_TX(this, rxBytes);
+			Raise_TX(this, sentBytes);
 		}
 
 		public override void SendDataASync(byte[] theData)
 		{
-			var _retCode = true;
+			var success = true;
 
 			DBG.d("Attempting asynchronous send of " + theData.Length + " bytes");
 
@@ -107,11 +107,11 @@ namespace Janus.Comms
 			// _onCrestronSocketSend.
 			if (result != SocketErrorCodes.SOCKET_OK && SocketErrorCodes.SOCKET_OPERATION_PENDING != result)
 			{
-				_retCode = false;
+				success = false;
 				DBG.w("Asynchronous send failed " + result);
 			}
 
-			if (!_retCode)
+			if (!success)
 			{
 				DBG.w("Asynchronous send failed");
 				Raise_TX(this, 0);
@@ -129,8 +129,8 @@ namespace Janus.Comms
 			{
 				// Copies only the received bytes, so handlers never see stale data left in the
 				// shared buffer.
-				var _data = myUDPClient.IncomingDataBuffer.Take(numberOfBytesReceived).ToArray();
-				Raise_RX(this, _data);
+				var data = myUDPClient.IncomingDataBuffer.Take(numberOfBytesReceived).ToArray();
+				Raise_RX(this, data);
 				myUDPClient.ReceiveDataAsync(new UDPServerReceiveCallback(_onCrestronSocketReceive));
 			}
 		}

@@ -32,7 +32,7 @@ namespace Janus.Comms
         /// <summary>
         /// An instance of the websocket.
         /// </summary>
-        private WebSocketClient cws;
+        private WebSocketClient _client;
 
         /// <summary>
         /// Construct a new instance and setup the websocket.
@@ -42,12 +42,12 @@ namespace Janus.Comms
             // The four callbacks below drive the whole receive loop, so they are hooked up once
             // here, before any connect.
             DBG = new Debug.Debug(this, true);
-            cws = new WebSocketClient();
+            _client = new WebSocketClient();
 
-            cws.ReceiveCallBack = new WebSocketClient.WebSocketClientAsyncReceiveCallback(ReceiveCallback);
-            cws.SendCallBack = new WebSocketClient.WebSocketClientAsyncSendCallback(SendCallback);
-            cws.ConnectionCallBack = new WebSocketClient.WebSocketClientAsyncConnectCallback(ConnectionCallBack);
-            cws.DisconnectCallBack = new WebSocketClient.WebSocketClientAsyncDisconnectCallback(DisconnectCallBack);
+            _client.ReceiveCallBack = new WebSocketClient.WebSocketClientAsyncReceiveCallback(ReceiveCallback);
+            _client.SendCallBack = new WebSocketClient.WebSocketClientAsyncSendCallback(SendCallback);
+            _client.ConnectionCallBack = new WebSocketClient.WebSocketClientAsyncConnectCallback(ConnectionCallBack);
+            _client.DisconnectCallBack = new WebSocketClient.WebSocketClientAsyncDisconnectCallback(DisconnectCallBack);
         }
 
         /// <summary>
@@ -56,9 +56,9 @@ namespace Janus.Comms
         public void Dispose()
         {
             // Dispose only disconnects; the client object itself is kept and is not disposed here.
-            if (cws != null)
+            if (_client != null)
             {
-                cws.Disconnect();
+                _client.Disconnect();
             }
         }
 
@@ -67,11 +67,11 @@ namespace Janus.Comms
         {
             get
             {
-                return cws.SSL;
+                return _client.SSL;
             }
             set
             {
-                cws.SSL = value;
+                _client.SSL = value;
             }
         }
 
@@ -80,7 +80,7 @@ namespace Janus.Comms
         {
             get
             {
-                return cws.Connected;
+                return _client.Connected;
             }
         }
 
@@ -91,7 +91,7 @@ namespace Janus.Comms
             {
                 // The client stores the port as uint, so a value above int.MaxValue would overflow
                 // on this conversion.
-                return Convert.ToInt32(cws.Port);
+                return Convert.ToInt32(_client.Port);
             }
         }
 
@@ -148,8 +148,8 @@ namespace Janus.Comms
             }
             string newUrl = string.Format(this._urlFormat, host, path);
             DBG.v(string.Format("Websocket URL = {0}", newUrl));
-            cws.URL = newUrl;
-            cws.Port = (uint)port;
+            _client.URL = newUrl;
+            _client.Port = (uint)port;
         }
 
         [Obsolete("This is deprecated, please use Initialise(String host, int port , String path).")]
@@ -165,7 +165,7 @@ namespace Janus.Comms
             DBG.d("Connect Called");
             // This only starts the connect. The outcome arrives in ConnectionCallBack, which
             // raises the status event and starts receiving.
-            WebSocketClient.WEBSOCKET_RESULT_CODES status = cws.ConnectAsync();
+            WebSocketClient.WEBSOCKET_RESULT_CODES status = _client.ConnectAsync();
             DBG.d(string.Format("Connect() Status : {0}", status.ToString()));
         }
 
@@ -189,17 +189,17 @@ namespace Janus.Comms
             DBG.d("Connect DisconnectSocket");
             // No status event is raised here; listeners are told only when DisconnectCallBack
             // reports success.
-            cws.DisconnectAsync(null);
+            _client.DisconnectAsync(null);
             
         }
 
         /// <inheritdoc cref="CommsInterface"/>
         public void SendData(Byte[] theData)
         {
-            if (cws.Connected)
+            if (_client.Connected)
             {
                 DBG.vbin("SendData", theData);
-                cws.Send(theData, Convert.ToUInt32(theData.Length), WebSocketClient.WEBSOCKET_PACKET_TYPES.LWS_WS_OPCODE_07__BINARY_FRAME);
+                _client.Send(theData, Convert.ToUInt32(theData.Length), WebSocketClient.WEBSOCKET_PACKET_TYPES.LWS_WS_OPCODE_07__BINARY_FRAME);
             } else
             {
                 DBG.d("SendData - Cannot send not connected");
@@ -209,10 +209,10 @@ namespace Janus.Comms
         /// <inheritdoc cref="CommsInterface"/>
         public void SendDataASync(Byte[] theData)
         {
-            if (cws.Connected)
+            if (_client.Connected)
             {
                 DBG.vbin("SendData", theData);
-                WebSocketClient.WEBSOCKET_RESULT_CODES status = cws.SendAsync(theData, Convert.ToUInt32(theData.Length), WebSocketClient.WEBSOCKET_PACKET_TYPES.LWS_WS_OPCODE_07__BINARY_FRAME);
+                WebSocketClient.WEBSOCKET_RESULT_CODES status = _client.SendAsync(theData, Convert.ToUInt32(theData.Length), WebSocketClient.WEBSOCKET_PACKET_TYPES.LWS_WS_OPCODE_07__BINARY_FRAME);
                 DBG.d(string.Format("SendDataASync Result - {0}", status));
             }
             else
@@ -229,9 +229,9 @@ namespace Janus.Comms
         {
             DBG.d("Sending Ping");
             byte[] pingBytes = Encoding.ASCII.GetBytes("ping");
-            if (cws.Connected)
+            if (_client.Connected)
             {
-                cws.SendAsync(pingBytes, Convert.ToUInt32(pingBytes.Length), WebSocketClient.WEBSOCKET_PACKET_TYPES.LWS_WS_OPCODE_07__PING);
+                _client.SendAsync(pingBytes, Convert.ToUInt32(pingBytes.Length), WebSocketClient.WEBSOCKET_PACKET_TYPES.LWS_WS_OPCODE_07__PING);
             }
         }
 
@@ -276,7 +276,7 @@ namespace Janus.Comms
             }
 
             // Each receive delivers one frame, so the next one has to be requested every time.
-            cws.ReceiveAsync();
+            _client.ReceiveAsync();
 
             return 0;
         }
@@ -298,7 +298,7 @@ namespace Janus.Comms
 
                 // Receiving is re-armed after every send as well, even after the disconnect issued
                 // on a closed result.
-                cws.ReceiveAsync();
+                _client.ReceiveAsync();
             }
             catch (Exception e)
             {
@@ -322,7 +322,7 @@ namespace Janus.Comms
                 _updateConnectionStatus(true);
                 // Receiving starts only after a successful connect; before this point, no data
                 // callbacks arrive.
-                cws.ReceiveAsync();
+                _client.ReceiveAsync();
             } else
             {
                 _updateConnectionStatus(false);

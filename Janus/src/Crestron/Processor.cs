@@ -28,16 +28,16 @@ namespace Janus.Crestron
         public static IPAddress GetBroadcastAddress(IPAddress address, IPAddress subnetMask)
         {
             // Both addresses must be the same family; an IPv4 address with an IPv6 mask throws.
-            byte[] ipAdressBytes = address.GetAddressBytes();
+            byte[] ipAddressBytes = address.GetAddressBytes();
             byte[] subnetMaskBytes = subnetMask.GetAddressBytes();
 
-            if (ipAdressBytes.Length != subnetMaskBytes.Length)
+            if (ipAddressBytes.Length != subnetMaskBytes.Length)
                 throw new System.ArgumentException("Lengths of IP address and subnet mask do not match.");
 
-            byte[] broadcastAddress = new byte[ipAdressBytes.Length];
+            byte[] broadcastAddress = new byte[ipAddressBytes.Length];
             for (int i = 0; i < broadcastAddress.Length; i++)
             {
-                broadcastAddress[i] = (byte)(ipAdressBytes[i] | (subnetMaskBytes[i] ^ 255));
+                broadcastAddress[i] = (byte)(ipAddressBytes[i] | (subnetMaskBytes[i] ^ 255));
             }
             return new IPAddress(broadcastAddress);
         }
@@ -48,19 +48,19 @@ namespace Janus.Crestron
         public static string ReturnSubnetmask(string ipaddress)
         {
 
-            uint first_octet = ReturnFirstOctet(ipaddress);
+            uint firstOctet = ReturnFirstOctet(ipaddress);
             // This is the classful default mask: class A is 0-127, B is 128-191 and C is 192-223.
             // Anything from 224 up returns 0.0.0.0. A uint is never negative, so the ">= 0" test
             // always holds.
-            if (first_octet >= 0 && first_octet <= 127)
+            if (firstOctet >= 0 && firstOctet <= 127)
             {
                 return "255.0.0.0";
             }
-            else if (first_octet >= 128 && first_octet <= 191)
+            else if (firstOctet >= 128 && firstOctet <= 191)
             {
                 return "255.255.0.0";
             }
-            else if (first_octet >= 192 && first_octet <= 223)
+            else if (firstOctet >= 192 && firstOctet <= 223)
             {
                 return "255.255.255.0";
             }
@@ -90,7 +90,7 @@ namespace Janus.Crestron
         /// <summary>
         /// Returns Ip Address as a string.
         /// </summary>
-        public static string IAddress
+        public static string IpAddress
         {
             get
             {

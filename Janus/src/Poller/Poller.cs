@@ -243,12 +243,12 @@ namespace Janus.Poller
 
         public PollMessageItem GetNextPollMessage()
         {
-            bool tpd = _pollAllHigh;
+            bool pollAllHigh = _pollAllHigh;
             _pollAllHigh = false;
 
             var l = GetNextPollMessages();
 
-            _pollAllHigh = tpd;
+            _pollAllHigh = pollAllHigh;
             var first = (l.Count() == 0) ? null : l[0];
             return first;
         }

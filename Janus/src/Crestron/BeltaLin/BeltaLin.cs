@@ -37,7 +37,7 @@ namespace Janus.Crestron.BeltaLin
         /// <summary>
         /// Set lazily by Get and reset to null in Dispose.
         /// </summary>
-        private static BeltaLin _sharedInsance;
+        private static BeltaLin _sharedInstance;
 
         private JanusCwsHelper _jcws;
 
@@ -232,11 +232,11 @@ namespace Janus.Crestron.BeltaLin
         {
             get
             {
-                if (_sharedInsance == null)
+                if (_sharedInstance == null)
                 {
-                    _sharedInsance = new BeltaLin();
+                    _sharedInstance = new BeltaLin();
                 }
-                return _sharedInsance;
+                return _sharedInstance;
             }
         }
 
@@ -356,7 +356,7 @@ namespace Janus.Crestron.BeltaLin
                 {
                     _jcws.RemoveCws(this);
                 }
-                _sharedInsance = null;
+                _sharedInstance = null;
                 _disposed = true;
             }
         }
@@ -387,11 +387,11 @@ namespace Janus.Crestron.BeltaLin
         private string generateUUID()
         {
             string mac = CrestronEthernetHelper.GetEthernetParameter(CrestronEthernetHelper.ETHERNET_PARAMETER_TO_GET.GET_MAC_ADDRESS, 0);
-            string airmediaVersion = InitialParametersClass.FirmwareVersion;
+            string firmwareVersion = InitialParametersClass.FirmwareVersion;
             TimeSpan timestamp = unixTimestamp();
             string timeVal = ((int)timestamp.TotalSeconds).ToString();
 
-            string inValue = string.Format("{0}-{1}-{2}", mac, timeVal, airmediaVersion);
+            string inValue = string.Format("{0}-{1}-{2}", mac, timeVal, firmwareVersion);
 
             string outValue = createMD5(inValue);
             return outValue;
@@ -422,13 +422,13 @@ namespace Janus.Crestron.BeltaLin
             {
                 return true;
             }
-            double expiresIn = token.ExpiryTime;
+            double expiryTime = token.ExpiryTime;
             TimeSpan ts = unixTimestamp();
             double currTime = ts.TotalSeconds;
 
             // ExpiryTime is compared directly with the current epoch seconds, so it must hold an
             // absolute time, not a duration.
-            return (currTime > expiresIn);
+            return (currTime > expiryTime);
         }
 
         private static string base64Encode(string plainText)

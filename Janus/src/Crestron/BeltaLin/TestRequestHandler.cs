@@ -14,7 +14,7 @@ namespace Janus.Crestron.BeltaLin
 {
     class TestRequestHandler : IHttpCwsHandler
     {
-        private const string API_PATH = "test";
+        private const string TEST_PATH = "test";
 
         private Debug.Debug DBG;
         private BeltaLin _callback;
@@ -25,7 +25,7 @@ namespace Janus.Crestron.BeltaLin
             DBG = dbg;
             _callback = callback;
 
-            _cwsPath = String.Format("{0}/{1}", cwsPath, API_PATH);
+            _cwsPath = String.Format("{0}/{1}", cwsPath, TEST_PATH);
         }
 
         public void ProcessRequest(HttpCwsContext context)

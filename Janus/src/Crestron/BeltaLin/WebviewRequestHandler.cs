@@ -10,7 +10,7 @@ namespace Janus.Crestron.BeltaLin
 	/// </summary>
 	class WebviewRequestHandler : IHttpCwsHandler
 	{
-		private const string API_PATH = "webview";
+		private const string WEBVIEW_PATH = "webview";
 		private Janus.Debug.Debug DBG;
 		private string _cwsPath = string.Empty;
 		private string _driverPath = string.Empty;
@@ -29,7 +29,7 @@ namespace Janus.Crestron.BeltaLin
 			DBG = dbg;
 			// With cwsPath "/cws/api" this becomes "/cws/api/webview", the prefix removed from
 			// request paths.
-			_cwsPath = string.Format("{0}/{1}", cwsPath, API_PATH);
+			_cwsPath = string.Format("{0}/{1}", cwsPath, WEBVIEW_PATH);
 		}
 
 		public void ProcessRequest(HttpCwsContext context)
@@ -44,7 +44,7 @@ namespace Janus.Crestron.BeltaLin
 					var path = trimRequestPath(context.Request.Path);
 					// the api index ".../webview/html" should load html/index.html
 					// the api path passed to HttpCwsServer is the local directory using the "../" prefix
-					var fileDirectory = string.Format("{0}/{1}/{2}", _driverPath, API_PATH, path);
+					var fileDirectory = string.Format("{0}/{1}/{2}", _driverPath, WEBVIEW_PATH, path);
 
 					// Until DriverPath is set every GET gets 503, so the host must set it before
 					// serving.
