@@ -255,9 +255,8 @@ namespace Janus.Comms
 
 		public HTTPClientTimeout(DateTime d, CrestronHTTPClient c)
 		{
-			this = default(HTTPClientTimeout);
-			this.Timeout = d;
-			this.Client = c;
+			Timeout = d;
+			Client = c;
 		}
 	}
 }

@@ -251,7 +251,7 @@ namespace Janus.Components
     public void RampUp()
     {
       DBG.v("RampUp");
-      _rampDirection = (float)Step;
+      _rampDirection = Step;
       DBG.v("Calling levelRampTimer.CreateTimerWithRepeat");
       levelRampTimer.CreateTimerWithRepeat(RampRate, RampRate);
       DBG.v("Calling _onLevelRampTimer");
@@ -262,7 +262,7 @@ namespace Janus.Components
     public void RampDown()
     {
       DBG.v("RampDown");
-      _rampDirection = (float)Step * -1;
+      _rampDirection = Step * -1;
 
       DBG.v("Calling levelRampTimer.CreateTimerWithRepeat");
       levelRampTimer.CreateTimerWithRepeat(RampRate, RampRate);

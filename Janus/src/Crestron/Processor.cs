@@ -78,13 +78,11 @@ namespace Janus.Crestron
         public static uint ReturnFirstOctet(string ipAddress)
         {
             //Parse the Ip address
-            IPAddress IPA = IPAddress.Parse(ipAddress);
+            IPAddress address = IPAddress.Parse(ipAddress);
 
             //Convert the 1st octet using the GetAddressBytes function
-            byte[] FirstOctet = IPA.GetAddressBytes();
-            //Convert variable to uint
-            UInt32 FirstValue = (UInt32)FirstOctet[0];
-            return FirstValue;
+            byte[] addressBytes = address.GetAddressBytes();
+            return addressBytes[0];
         }
 
         /// <summary>

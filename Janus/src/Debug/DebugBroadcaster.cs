@@ -97,7 +97,7 @@ namespace Janus.Debug
             }
             else
             {
-                var strArrCommand = consoleCommand.ToString().Split(' ');
+                var strArrCommand = consoleCommand.Split(' ');
                 var command = new DebugConsoleCommand(strArrCommand);
                 ConsoleCommand(this, command);
                 output = command.Output;

@@ -38,7 +38,7 @@ namespace Janus.Discovery
       using (_udpLocker.Acquire("UDP Discovery"))
       {
         bool isSameTypes = (deviceTypes.Length == _deviceTypes.Length);
-        for (int i = 0; i < deviceTypes.Length && isSameTypes != false; ++i)
+        for (int i = 0; i < deviceTypes.Length && isSameTypes; ++i)
         {
           isSameTypes = deviceTypes[i] == _deviceTypes[i];
         }

@@ -249,8 +249,7 @@ namespace Janus.Poller
             var l = GetNextPollMessages();
 
             _pollAllHigh = pollAllHigh;
-            var first = (l.Count() == 0) ? null : l[0];
-            return first;
+            return (l.Count() == 0) ? null : l[0];
         }
 
         public List<PollMessageItem> GetNextPollMessages()
@@ -294,7 +293,7 @@ namespace Janus.Poller
                             res.Add(item);
                         }
 
-                        cycleComplete = (cycleComplete ? true : completed);
+                        cycleComplete = cycleComplete || completed;
 
                     } while ((!data.DoneAll) && (!cycleComplete));
 

@@ -107,8 +107,7 @@ namespace Janus.Utils
         public static double FahrenheitToCelsius(int f)
         {
             // The cast makes 5/9 real division; integer 5/9 would be 0. e.g. 212 gives 100.0.
-            double c = ((double)5 / 9) * (f - 32);
-            return c;
+            return ((double)5 / 9) * (f - 32);
         }
         
         public static bool IsNumericType(Type t)

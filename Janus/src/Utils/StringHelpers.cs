@@ -43,8 +43,7 @@ namespace Janus.Utils
                                         {
                                             var rangecount = rangeend - rangestart + 1;
 
-                                            var range2 = System.Linq.Enumerable.Range(rangestart, rangecount);
-                                            list.AddRange(range2);
+                                            list.AddRange(Enumerable.Range(rangestart, rangecount));
                                         }
                                     }
                                 }
@@ -66,8 +65,7 @@ namespace Janus.Utils
             // Duplicates are removed, so "4,4" gives one item.
             if (list.Count > 1)
             {
-                var distinct = list.Distinct();
-                list = distinct.ToList<int>();
+                list = list.Distinct().ToList();
             }
 
             return list;

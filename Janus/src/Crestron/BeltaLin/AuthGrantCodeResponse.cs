@@ -16,8 +16,7 @@ namespace Janus.Crestron.BeltaLin
         {
             try
             {
-                var authGrantResponse = JsonConvert.DeserializeObject<AuthGrantCodeResponse>(json);
-                return authGrantResponse;
+                return JsonConvert.DeserializeObject<AuthGrantCodeResponse>(json);
             }
             catch (System.Exception e)
             {
@@ -30,11 +29,10 @@ namespace Janus.Crestron.BeltaLin
         {
             try
             {
-                var json = JsonConvert.SerializeObject(this, Formatting.None, new JsonSerializerSettings
+                return JsonConvert.SerializeObject(this, Formatting.None, new JsonSerializerSettings
                 {
                     NullValueHandling = NullValueHandling.Ignore,
                 });
-                return json;
             }
             catch (System.Exception e)
             {

@@ -24,9 +24,7 @@ namespace Janus.Crestron.BeltaLin
         {
             try
             {
-                AuthUrlResponse response = JsonConvert.DeserializeObject<AuthUrlResponse>(json);
-
-                return response;
+                return JsonConvert.DeserializeObject<AuthUrlResponse>(json);
             }
             catch (Exception e)
             {
@@ -39,12 +37,10 @@ namespace Janus.Crestron.BeltaLin
         {
             try
             {
-                string json = JsonConvert.SerializeObject(this, Formatting.None, new JsonSerializerSettings
+                return JsonConvert.SerializeObject(this, Formatting.None, new JsonSerializerSettings
                 {
                     NullValueHandling = NullValueHandling.Ignore,
                 });
-
-                return json;
             }
             catch (Exception e)
             {

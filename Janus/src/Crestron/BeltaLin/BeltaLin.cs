@@ -20,8 +20,6 @@ using Janus.Persist;
 using Janus.CWS;
 using Janus.Comms;
 
-using Janus.Crestron.BeltaLin;
-
 namespace Janus.Crestron.BeltaLin
 {
     /// <summary>
@@ -81,8 +79,7 @@ namespace Janus.Crestron.BeltaLin
                 persistSetValue("TemperatureScale", _temperatureScale);
                 if (PropertiesChanged != null)
                 {
-                    PropertiesChangedEventArgs argsTemperatureScale = new PropertiesChangedEventArgs(_temperatureScale);
-                    PropertiesChanged(this, argsTemperatureScale);
+                    PropertiesChanged(this, new PropertiesChangedEventArgs(_temperatureScale));
                 }
             }
         }
@@ -365,8 +362,7 @@ namespace Janus.Crestron.BeltaLin
         #region Common request functions
         private TimeSpan unixTimestamp()
         {
-            DateTime now = DateTime.Now;
-            return unixTimestamp(now);
+            return unixTimestamp(DateTime.Now);
         }
         /// <summary>
         /// DateTime.Now is local time but the epoch has no kind, so the result is offset by the
@@ -375,8 +371,7 @@ namespace Janus.Crestron.BeltaLin
         private TimeSpan unixTimestamp(DateTime now)
         {
             var unixEpoch = new DateTime(1970, 1, 1, 0, 0, 0);
-            var timestamp = now.Subtract(unixEpoch);
-            return timestamp;
+            return now.Subtract(unixEpoch);
         }
 
         /// <summary>
@@ -393,8 +388,7 @@ namespace Janus.Crestron.BeltaLin
 
             string inValue = string.Format("{0}-{1}-{2}", mac, timeVal, firmwareVersion);
 
-            string outValue = createMD5(inValue);
-            return outValue;
+            return createMD5(inValue);
         }
         private string createMD5(string input)
         {
@@ -423,8 +417,7 @@ namespace Janus.Crestron.BeltaLin
                 return true;
             }
             double expiryTime = token.ExpiryTime;
-            TimeSpan ts = unixTimestamp();
-            double currTime = ts.TotalSeconds;
+            double currTime = unixTimestamp().TotalSeconds;
 
             // ExpiryTime is compared directly with the current epoch seconds, so it must hold an
             // absolute time, not a duration.
@@ -445,8 +438,7 @@ namespace Janus.Crestron.BeltaLin
             }
             // '#' in a home id would start a URL fragment, so it is percent-encoded before use in
             // a path, e.g. "SH#12" becomes "SH%2312". Only the "SH#" form is replaced.
-            string homeIdFmt = System.Text.RegularExpressions.Regex.Replace(homeId, "SH#", "SH%23");
-            return homeIdFmt;
+            return System.Text.RegularExpressions.Regex.Replace(homeId, "SH#", "SH%23");
 
         }
         #endregion
@@ -464,8 +456,7 @@ namespace Janus.Crestron.BeltaLin
         {
             if (clearExistingExtensions && ExtensionDeviceUnavailable != null)
             {
-                ExtensionDeviceUnavailableEventArgs extnDeviceUnavailEvent = new ExtensionDeviceUnavailableEventArgs();
-                ExtensionDeviceUnavailable(this, extnDeviceUnavailEvent);
+                ExtensionDeviceUnavailable(this, new ExtensionDeviceUnavailableEventArgs());
             }
             if (_authState < AUTHORIZED || string.IsNullOrEmpty(_homeId) || !_homesList.ContainsKey(_homeId))
             {
@@ -484,8 +475,7 @@ namespace Janus.Crestron.BeltaLin
 
                 if (ExtensionDeviceAvailable != null)
                 {
-                    ExtensionDeviceAvailableEventArgs extnDeviceAvailEvent = new ExtensionDeviceAvailableEventArgs(name, driverInstanceName, roomId);
-                    ExtensionDeviceAvailable(this, extnDeviceAvailEvent);
+                    ExtensionDeviceAvailable(this, new ExtensionDeviceAvailableEventArgs(name, driverInstanceName, roomId));
                 }
             }
             // Set only after the loop runs, so that handleGetUserHomes announces devices once per
@@ -498,8 +488,7 @@ namespace Janus.Crestron.BeltaLin
             {
                 if (UpdateReceived != null)
                 {
-                    UpdateReceivedEventArgs updateReceivedEvent = new UpdateReceivedEventArgs(false);
-                    UpdateReceived(this, updateReceivedEvent);
+                    UpdateReceived(this, new UpdateReceivedEventArgs(false));
                 }
                 return;
             }
@@ -507,8 +496,7 @@ namespace Janus.Crestron.BeltaLin
             DBG.i("UpdateExtensionDrivers");
             if (UpdateReceived != null)
             {
-                UpdateReceivedEventArgs updateReceivedEvent = new UpdateReceivedEventArgs(true);
-                UpdateReceived(this, updateReceivedEvent);
+                UpdateReceived(this, new UpdateReceivedEventArgs(true));
             }
         }
         /// <summary>
@@ -522,11 +510,10 @@ namespace Janus.Crestron.BeltaLin
         }
         public void UpdateExtensionDrivers(int roomId)
         {
-            DBG.i(string.Format("UpdateExtensionDriver: {0}", roomId.ToString()));
+            DBG.i(string.Format("UpdateExtensionDriver: {0}", roomId));
             if (UpdateReceived != null)
             {
-                UpdateReceivedEventArgs updateReceivedEvent = new UpdateReceivedEventArgs(roomId);
-                UpdateReceived(this, updateReceivedEvent);
+                UpdateReceived(this, new UpdateReceivedEventArgs(roomId));
             }
         }
         #endregion
@@ -669,7 +656,7 @@ namespace Janus.Crestron.BeltaLin
             _comms = new HTTPSClient();
             _comms.Initialise("application/json");
             _msgHandler = new DorsaraMsgHandler(this);
-            _msgHandler.onConnectStateChanged += new Janus.MessageHandler.MessageHandlerBase.ConnectStateChangedEventHandler(ConnectionStateChanged);
+            _msgHandler.onConnectStateChanged += ConnectionStateChanged;
             _msgHandler.CloseComms();
             _msgHandler.Initialize(_comms);
             _msgHandler.OpenComms();
@@ -678,12 +665,10 @@ namespace Janus.Crestron.BeltaLin
         private void ConnectionStateChanged(int newState, int oldState)
         {
             DBG.i("ConnectionStateChanged " + oldState + ", " + newState);
-            // Int16.MaxValue is the handler's value for a fully connected state.
-            Operational = (newState == Int16.MaxValue);
+            Operational = (newState == Janus.MessageHandler.MessageHandlerBase.OPERATIONAL);
             if (ConnectionStatusChanged != null)
             {
-                ConnectionStatusEventArgs connectionEvent = new ConnectionStatusEventArgs(newState, oldState);
-                ConnectionStatusChanged(this, connectionEvent);
+                ConnectionStatusChanged(this, new ConnectionStatusEventArgs(newState, oldState));
             }
         }
 
@@ -837,11 +822,11 @@ namespace Janus.Crestron.BeltaLin
             DBG.i(lastSent.Body);
             if (payloadObj["bttn1AppState"] != null)
             {
-                device.Bttn1State = payloadObj["bttn1AppState"].ToString() == "on" ? true : false;
+                device.Bttn1State = payloadObj["bttn1AppState"].ToString() == "on";
             }
             if (payloadObj["bttn2AppState"] != null)
             {
-                device.Bttn2State = payloadObj["bttn2AppState"].ToString() == "on" ? true : false;
+                device.Bttn2State = payloadObj["bttn2AppState"].ToString() == "on";
             }
 
             UpdateExtensionDrivers(deviceId);
@@ -897,8 +882,7 @@ namespace Janus.Crestron.BeltaLin
             JObject payloadObj = JsonConvert.DeserializeObject<JObject>(lastSent.Body);
             if (payloadObj["ledIntensity"] != null)
             {
-                int ledIntensity = (int)payloadObj["ledIntensity"];
-                device.LEDIntensity = ledIntensity;
+                device.LEDIntensity = (int)payloadObj["ledIntensity"];
             }
 
             UpdateExtensionDrivers(deviceId);
@@ -974,8 +958,7 @@ namespace Janus.Crestron.BeltaLin
             {
                 // The local state is taken from what was sent, once the service has reported
                 // status true.
-                bool DNDStatus = (bool)payloadObj["dnd"];
-                device.DNDStatus = DNDStatus;
+                device.DNDStatus = (bool)payloadObj["dnd"];
             }
 
             UpdateExtensionDrivers(deviceId);
@@ -985,9 +968,7 @@ namespace Janus.Crestron.BeltaLin
         #region HTTP Request Helpers
         private HTTPReq assembleHttpGet(string url, Dictionary<string, string> headers)
         {
-            string method = "GET";
-            HTTPReq req = new HTTPReq(method, url, headers);
-            return req;
+            return new HTTPReq("GET", url, headers);
         }
         private HTTPReq assembleHttpGet(string url)
         {
@@ -996,12 +977,10 @@ namespace Janus.Crestron.BeltaLin
         }
         private HTTPReq assembleHttpPost(string url, Dictionary<string, string> headers, string body)
         {
-            string method = "POST";
-            HTTPReq req = new HTTPReq(method, url, headers)
+            return new HTTPReq("POST", url, headers)
             {
                 Body = body
             };
-            return req;
         }
         private HTTPReq assembleHttpPost(string url, string body)
         {
@@ -1015,18 +994,15 @@ namespace Janus.Crestron.BeltaLin
         {
             string usernamePassword = string.Format("{0}:{1}", username, password);
             string usernamePasswordBase64 = base64Encode(usernamePassword);
-            string authorizationHeader = string.Format("Basic {0}", usernamePasswordBase64);
-            return authorizationHeader;
+            return string.Format("Basic {0}", usernamePasswordBase64);
         }
         private string formatBearerAuthorizationHeader(string token)
         {
-            string authorizationHeader = string.Format("Bearer {0}", token);
-            return authorizationHeader;
+            return string.Format("Bearer {0}", token);
         }
         private string buildControlDeviceURL(string deviceId, string suffix)
         {
-            string url = string.Format("{0}/partner/user/{1}/home/{2}/device/{3}/{4}", GATEWAY_URL, _registeredUser.Email, _homeIdFormatted, deviceId, suffix);
-            return url;
+            return string.Format("{0}/partner/user/{1}/home/{2}/device/{3}/{4}", GATEWAY_URL, _registeredUser.Email, _homeIdFormatted, deviceId, suffix);
         }
         /// <summary>
         /// Returns null when the URL does not parse, or when the home or user in it no longer match
@@ -1235,8 +1211,7 @@ namespace Janus.Crestron.BeltaLin
             }
             DBG.e(string.Format("handleGetAuthorizationUrl Failed  ::  Code = {0}", statusCode));
             _authorizationUrl = null;
-            string errorMsg = "Failed to retrieve authorization URL";
-            setAuthStatus(errorMsg);
+            setAuthStatus("Failed to retrieve authorization URL");
         }
 
         private void getAuthorizationGrantCode()
@@ -1307,8 +1282,7 @@ namespace Janus.Crestron.BeltaLin
             _registerUserAccessToken = null;
             _authorizationGrantCode = null;
             setAuthState(UNAUTHORIZED);
-            string errorMsg = string.Format("Failed to retrieve user access token - {0} ({1})", response.Message, statusCode);
-            setAuthStatus(errorMsg);
+            setAuthStatus(string.Format("Failed to retrieve user access token - {0} ({1})", response.Message, statusCode));
         }
 
         private void registerUser()
@@ -1349,8 +1323,7 @@ namespace Janus.Crestron.BeltaLin
             DBG.e(string.Format("handleRegisterUser Failed  ::  Code = {0}, Message = {1}", statusCode, response.Message));
             _registeredUser = null;
             persistDeleteValue("RegisteredUser");
-            string errorMsg = string.Format("Failed to register user - {0} ({1})", response.Message, statusCode);
-            setAuthStatus(errorMsg);
+            setAuthStatus(string.Format("Failed to register user - {0} ({1})", response.Message, statusCode));
         }
         
         private void getClientCredentialsAccessToken()
@@ -1387,8 +1360,7 @@ namespace Janus.Crestron.BeltaLin
 
             DBG.e(string.Format("handleGetClientCredentialsAccessToken Failed  ::  Code = {0}, Message = {1}", statusCode, response.Message));
             _accessToken = null;
-            string errorMsg = string.Format("Failed to retrieve access token - {0} ({1})", response.Message, statusCode);
-            setAuthStatus(errorMsg);
+            setAuthStatus(string.Format("Failed to retrieve access token - {0} ({1})", response.Message, statusCode));
         }
 
         /// <summary>

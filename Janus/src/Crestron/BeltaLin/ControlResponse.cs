@@ -27,8 +27,7 @@ namespace Janus.Crestron.BeltaLin
 			// catch.
 			try
 			{
-				var value = JsonConvert.DeserializeObject<ControlResponse>(json);
-				return value;
+				return JsonConvert.DeserializeObject<ControlResponse>(json);
 			}
 			catch (System.Exception e)
 			{
@@ -47,11 +46,10 @@ namespace Janus.Crestron.BeltaLin
 			{
 				// Null fields are left out, so a null Message does not appear in the output at
 				// all.
-				var value = JsonConvert.SerializeObject(this, Formatting.None, new JsonSerializerSettings
+				return JsonConvert.SerializeObject(this, Formatting.None, new JsonSerializerSettings
 				{
 					NullValueHandling = NullValueHandling.Ignore
 				});
-				return value;
 			}
 			catch (System.Exception e)
 			{

@@ -263,8 +263,7 @@ namespace Janus.Crestron.BeltaLin
         {
             try
             {
-                var dorsaraDevice = JsonConvert.DeserializeObject<DorsaraDevice>(json);
-                return dorsaraDevice;
+                return JsonConvert.DeserializeObject<DorsaraDevice>(json);
             }
             catch (Exception e)
             {
@@ -280,10 +279,9 @@ namespace Janus.Crestron.BeltaLin
         {
             try
             {
-                string json = JsonConvert.SerializeObject(this,Formatting.None,new JsonSerializerSettings { 
+                return JsonConvert.SerializeObject(this,Formatting.None,new JsonSerializerSettings { 
 			        NullValueHandling = NullValueHandling.Ignore
 			    });
-                return json;
             }
             catch (Exception e)
             {

@@ -61,9 +61,7 @@ namespace Janus.Crestron.BeltaLin
         {
             try
             {
-                DorsaraHome dorsaraHome = JsonConvert.DeserializeObject<DorsaraHome>(json);
-
-                return dorsaraHome;
+                return JsonConvert.DeserializeObject<DorsaraHome>(json);
             } catch (Exception e) {
                 DBG.e(string.Format("DorsaraHome FromJson {0}", e.ToString()));
                 return null;
@@ -74,12 +72,10 @@ namespace Janus.Crestron.BeltaLin
         {
             try
             {
-                string json = JsonConvert.SerializeObject(this, Formatting.None, new JsonSerializerSettings
+                return JsonConvert.SerializeObject(this, Formatting.None, new JsonSerializerSettings
                 {
                     NullValueHandling = NullValueHandling.Ignore,
                 });
-
-                return json;
             }
             catch (Exception e)
             {

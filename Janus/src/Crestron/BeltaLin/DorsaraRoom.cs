@@ -59,9 +59,7 @@ namespace Janus.Crestron.BeltaLin
         {
             try
             {
-                DorsaraRoom dorsaraHome = JsonConvert.DeserializeObject<DorsaraRoom>(json);
-
-                return dorsaraHome;
+                return JsonConvert.DeserializeObject<DorsaraRoom>(json);
             } catch (Exception e) {
                 DBG.e(string.Format("DorsaraRoom FromJson {0}", e.ToString()));
                 return null;
@@ -72,12 +70,10 @@ namespace Janus.Crestron.BeltaLin
         {
             try
             {
-                string json = JsonConvert.SerializeObject(this, Formatting.None, new JsonSerializerSettings
+                return JsonConvert.SerializeObject(this, Formatting.None, new JsonSerializerSettings
                 {
                     NullValueHandling = NullValueHandling.Ignore,
                 });
-
-                return json;
             }
             catch (Exception e)
             {

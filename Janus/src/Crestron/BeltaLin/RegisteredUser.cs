@@ -27,8 +27,7 @@ namespace Janus.Crestron.BeltaLin
     {
       try
       {
-        var ret = JsonConvert.DeserializeObject<RegisteredUser>(json);
-        return ret;
+        return JsonConvert.DeserializeObject<RegisteredUser>(json);
       }
       catch (Exception e)
       {
@@ -46,8 +45,7 @@ namespace Janus.Crestron.BeltaLin
           NullValueHandling = NullValueHandling.Ignore,
         };
 
-        var ret = JsonConvert.SerializeObject(this, Formatting.None, settings);
-        return ret;
+        return JsonConvert.SerializeObject(this, Formatting.None, settings);
       }
       catch (Exception e)
       {

@@ -1,12 +1,12 @@
 using System;
 using Janus.Debug;
-using JsonConverter = Newtonsoft.Json.JsonConvert;
+using Newtonsoft.Json;
 
 namespace Janus.Crestron.BeltaLin
 {
     public class RequestFailedResponse
     {
-        [Newtonsoft.Json.JsonProperty("message")]
+        [JsonProperty("message")]
         public string Message { get; set; }
 
         protected static readonly Janus.Debug.Debug DBG = new Janus.Debug.Debug(typeof(RequestFailedResponse).FullName);
@@ -19,8 +19,7 @@ namespace Janus.Crestron.BeltaLin
         {
             try
             {
-                var jsonObject = JsonConverter.DeserializeObject<RequestFailedResponse>(json);
-                return jsonObject;
+                return JsonConvert.DeserializeObject<RequestFailedResponse>(json);
             }
             catch (Exception exception)
             {
@@ -34,13 +33,11 @@ namespace Janus.Crestron.BeltaLin
             try
             {
                 // Null properties are omitted, so an unset Message serializes to an empty object.
-                var json = JsonConverter.SerializeObject(this, Newtonsoft.Json.Formatting.None,
-                    new Newtonsoft.Json.JsonSerializerSettings
+                return JsonConvert.SerializeObject(this, Formatting.None,
+                    new JsonSerializerSettings
                     {
-                        NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore
+                        NullValueHandling = NullValueHandling.Ignore
                     });
-
-                return json;
             }
             catch (Exception exception)
             {

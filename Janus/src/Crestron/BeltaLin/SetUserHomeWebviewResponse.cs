@@ -24,8 +24,7 @@ namespace Janus.Crestron.BeltaLin
 			// catch.
 			try
 			{
-				var value = JsonConvert.DeserializeObject<SetUserHomeWebviewResponse>(json);
-				return value;
+				return JsonConvert.DeserializeObject<SetUserHomeWebviewResponse>(json);
 			}
 			catch (System.Exception e)
 			{
@@ -43,11 +42,10 @@ namespace Janus.Crestron.BeltaLin
 			try
 			{
 				// A null HomeId is left out, so the output can be an empty JSON object.
-				var value = JsonConvert.SerializeObject(this, Formatting.None, new JsonSerializerSettings
+				return JsonConvert.SerializeObject(this, Formatting.None, new JsonSerializerSettings
 				{
 					NullValueHandling = NullValueHandling.Ignore
 				});
-				return value;
 			}
 			catch (System.Exception e)
 			{

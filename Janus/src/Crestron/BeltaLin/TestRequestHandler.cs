@@ -8,8 +8,6 @@ using Newtonsoft.Json;
 
 using Janus.Debug;
 
-using Janus.Crestron.BeltaLin;
-
 namespace Janus.Crestron.BeltaLin
 {
     class TestRequestHandler : IHttpCwsHandler
@@ -59,8 +57,8 @@ namespace Janus.Crestron.BeltaLin
                         return;
                     }
 
-                    string resource = routePath.GetValue(1).ToString();
-                        string guid = routePath.GetValue(2).ToString();
+                    string resource = routePath[1];
+                        string guid = routePath[2];
 
                     if ( (String.IsNullOrEmpty(resource)) || (String.IsNullOrEmpty(guid)) )
                     {

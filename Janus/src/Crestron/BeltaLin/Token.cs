@@ -34,11 +34,9 @@ namespace Janus.Crestron.BeltaLin
             {
                 
                 var token = JsonConvert.DeserializeObject<Token>(json);
-                var s = token.unixTimestamp();
-                
                 // Absolute expiry in seconds since 1970, e.g. now 1000 s plus expires_in 3600
                 // gives 4600.
-                token.ExpiryTime = s.TotalSeconds + token.ExpiresIn;
+                token.ExpiryTime = token.unixTimestamp().TotalSeconds + token.ExpiresIn;
                 return token;
             }
             catch (Exception e)
@@ -51,11 +49,9 @@ namespace Janus.Crestron.BeltaLin
         {
             try
             {
-                string json = JsonConvert.SerializeObject(this,Formatting.None,new JsonSerializerSettings { 
+                return JsonConvert.SerializeObject(this,Formatting.None,new JsonSerializerSettings { 
 			        NullValueHandling = NullValueHandling.Ignore
 			    });
-
-                return json;
             }
             catch (Exception e)
             {
@@ -69,17 +65,14 @@ namespace Janus.Crestron.BeltaLin
                         
             // Uses local time, so ExpiryTime must only be compared with values from this same
             // local-time method.
-            DateTime now = DateTime.Now;
-            return unixTimestamp(now);
+            return unixTimestamp(DateTime.Now);
         }
 
         private TimeSpan unixTimestamp(DateTime now)
         {
             // Kind is Unspecified; the subtraction ignores time zones.
             DateTime unixEpoch = new DateTime(1970,1,1,0,0,0);
-            TimeSpan unixTime = now.Subtract(unixEpoch);
-
-            return unixTime;
+            return now.Subtract(unixEpoch);
         }
         
     }

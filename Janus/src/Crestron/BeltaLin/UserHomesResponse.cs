@@ -39,8 +39,7 @@ namespace Janus.Crestron.BeltaLin
         {
             try
             {
-                UserHomesResponse response = JsonConvert.DeserializeObject<UserHomesResponse>(json);
-                return response;
+                return JsonConvert.DeserializeObject<UserHomesResponse>(json);
             }
             catch (Exception e)
             {
@@ -59,8 +58,7 @@ namespace Janus.Crestron.BeltaLin
                     NullValueHandling = NullValueHandling.Ignore
                 };
 
-                string json = JsonConvert.SerializeObject(this, Formatting.None, jsonSettings);
-                return json;
+                return JsonConvert.SerializeObject(this, Formatting.None, jsonSettings);
             }
             catch (Exception e)
             {
@@ -88,8 +86,7 @@ namespace Janus.Crestron.BeltaLin
                     NullValueHandling = NullValueHandling.Ignore
                 };
 
-                string json = JsonConvert.SerializeObject(basicHomes, Formatting.None, jsonSettings);
-                return json;
+                return JsonConvert.SerializeObject(basicHomes, Formatting.None, jsonSettings);
             }
             catch (Exception e)
             {
