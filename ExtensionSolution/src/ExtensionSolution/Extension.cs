@@ -24,7 +24,7 @@ namespace ExtensionSolution
         protected static readonly Debug DBG = new Debug(typeof(Extension).FullName);
         #endregion
 
-        public const int OPERATIONAL = 32767;
+        public const int OPERATIONAL = Janus.MessageHandler.MessageHandlerBase.OPERATIONAL;
         private bool _connected                 = false;
         private bool _uiCreated                 = false;
         private bool _uiBound                   = false;
@@ -80,8 +80,7 @@ namespace ExtensionSolution
                     {
                         // Only the exact OPERATIONAL state counts as connected. Any other state
                         // value is treated as disconnected.
-                        bool newStatus = OPERATIONAL == args.NewState;
-                        SetConnectionStatus(newStatus);
+                        SetConnectionStatus(OPERATIONAL == args.NewState);
                     };
                     _instance.UpdateReceived += (sender, args) =>
                     {
@@ -518,19 +517,19 @@ namespace ExtensionSolution
                 _gaugeParameter = "tvoc";
                 setDeviceProperties();
             };
-            foreach (KeyValuePair<int, EUIButton> bntPair in _ledBrightnessButtons)
+            foreach (KeyValuePair<int, EUIButton> buttonPair in _ledBrightnessButtons)
             {
                 // Copied into a local variable so each handler keeps its own level rather than
                 // sharing the loop variable.
-                int value = bntPair.Key;
-                bntPair.Value.Action.OnCommand += (sender, e) => {
+                int value = buttonPair.Key;
+                buttonPair.Value.Action.OnCommand += (sender, e) => {
                     SetDeviceLEDIntensity(_deviceId, value);
                 };
             }
-            foreach (KeyValuePair<string, EUIButton> bntPair in _doNotDisturbButtons)
+            foreach (KeyValuePair<string, EUIButton> buttonPair in _doNotDisturbButtons)
             {
-                string value = bntPair.Key;
-                bntPair.Value.Action.OnCommand += (sender, e) => {
+                string value = buttonPair.Key;
+                buttonPair.Value.Action.OnCommand += (sender, e) => {
                     SetDeviceDnD(_deviceId, value);
                 };
             }
@@ -593,7 +592,7 @@ namespace ExtensionSolution
         /// </summary>
         public void ConsoleCommand(string cmd)
         {
-            string[] parameters = cmd.ToString().Split(new char[] { ' ' });
+            string[] parameters = cmd.Split(new char[] { ' ' });
 
             if (parameters[0].ToLower().Contains("debug"))
             {
@@ -621,14 +620,13 @@ namespace ExtensionSolution
         /// "Unknown".
         /// </summary>
         private string airQualityVerbiage(string color, string field) {
-            string verbiage = color?.ToLower() switch
+            return color?.ToLower() switch
             {
                 "green" => "Fresh Air",
                 "yellow" => "Above Level",
                 "red"=> "Polluted Air",
                 _ => "Unknown"
             };
-            return verbiage;
         }
 
         /// <summary>
@@ -637,14 +635,13 @@ namespace ExtensionSolution
         /// </summary>
         private string airQualityIcon(string color, string field)
         {
-            string icon = color?.ToLower() switch
+            return color?.ToLower() switch
             {
                 "green" => "icRemoteButtonGreen",
                 "yellow" => "icRemoteButtonYellow",
                 "red" => "icRemoteButtonRed",
                 _ => field == "tile" ? "icPlaceholder" : ""
             };
-            return icon;
         }
 
         /// <summary>
@@ -1066,10 +1063,10 @@ namespace ExtensionSolution
         /// </summary>
         private void fireSensorColorEvent(int index, string sensor, string color)
         {
-            string lastValueId = string.Format("Device{0}{1}", index.ToString(), sensor);
+            string lastValueId = string.Format("Device{0}{1}", index, sensor);
             if (_lastEventValues.ContainsKey(lastValueId) && _lastEventValues[lastValueId] != color)
             {
-                string eventId = string.Format("Device{0}{1}{2}", index.ToString(), sensor, color);
+                string eventId = string.Format("Device{0}{1}{2}", index, sensor, color);
                 if (_events.ContainsKey(eventId))
                 {
                     DBG.i(string.Format("Sensor Color event: {0}  ::  Should Invoke", eventId));
@@ -1146,8 +1143,7 @@ namespace ExtensionSolution
             index--;
             if (_roomDetails != null && index >= 0 && index < _roomDetails.DevicesList.Count)
             {
-                DorsaraDevice deviceInfo = _roomDetails.DevicesList[index];
-                return deviceInfo;
+                return _roomDetails.DevicesList[index];
             }
             return null;
         }
@@ -1175,7 +1171,7 @@ namespace ExtensionSolution
         /// </summary>
         internal Dictionary<string,string> createTranslations()
         {
-            Dictionary<string,string> Translations = new Dictionary<string, string>(_defaultTranslations);
+            Dictionary<string,string> translations = new Dictionary<string, string>(_defaultTranslations);
 
             for (int i = 1; i <= 4; i++)
             {
@@ -1192,37 +1188,37 @@ namespace ExtensionSolution
                         {
                             string key = string.Format("Device{0}{1}{2}", i, sensorName.Key, sensorColor.Key);
                             string value = string.Format("{0}{1} - {2}", devicePrefix, sensorName.Value, sensorColor.Value);
-                            Translations[key] = value;
+                            translations[key] = value;
                         }
                     }
                     if (deviceInfo.Bttn1Exists)
                     {
                         string key = string.Format("Device{0}PrimaryFunction", i);
                         string value = string.Format("{0}{1}", devicePrefix, deviceInfo.Bttn1Name);
-                        Translations[key] = value;
+                        translations[key] = value;
                     }
                     if (deviceInfo.Bttn2Exists)
                     {
                         string key = string.Format("Device{0}SecondaryFunction", i);
                         string value = string.Format("{0}{1}", devicePrefix, deviceInfo.Bttn2Name);
-                        Translations[key] = value;
+                        translations[key] = value;
                     }
                     {
                         string key = string.Format("Device{0}DnD", i);
                         string value = string.Format("{0}Do Not Disturb", devicePrefix);
-                        Translations[key] = value;
+                        translations[key] = value;
                     }
                     {
                         string key = string.Format("Device{0}LEDIntensity", i);
                         string value = string.Format("{0}LED Intensity", devicePrefix);
-                        Translations[key] = value;
+                        translations[key] = value;
                     }
                 }
             }
 
-            DBG.i(string.Format("Translations: {0}", JsonConvert.SerializeObject(Translations)));
+            DBG.i(string.Format("Translations: {0}", JsonConvert.SerializeObject(translations)));
 
-            return Translations;
+            return translations;
         }
 
         #region Translation Names
