@@ -14,13 +14,13 @@ namespace PlatformSolution
 {
     public class Platform : AGateway, ICloudConnected, ISerial
     {
-        public const int OPERATIONAL = 32767;
+        public const int OPERATIONAL = Janus.MessageHandler.MessageHandlerBase.OPERATIONAL;
         protected static readonly Debug DBG = new Debug( typeof( PlatformSolution.Platform ).FullName );
         public void ConsoleCommand( string cmd )
         {
             // The first word selects the command: "debug" goes to the debug console, "stage" sets
             // the stage from the second word (without one, nothing changes).
-            String[] words = cmd.ToString().Split( ' ' );
+            String[] words = cmd.Split( ' ' );
             var first = words[ 0 ].ToLower();
             if ( first.Contains( "debug" ) ) {
                 Debug.ConsoleCommand( words );
@@ -40,8 +40,7 @@ namespace PlatformSolution
                 DBG.d( "Initialise Core Driver" );
 
                 // Transport with nothing to send, used only to report connection up or down.
-                var ct = new GenericTransport();
-                ConnectionTransport = ct;
+                ConnectionTransport = new GenericTransport();
                 var prot = new PlatformProtocol( ConnectionTransport, Id );
                 Protocol = prot;
                 prot.UserAttributeChanged += onUserAttributeChanged;

@@ -19,7 +19,7 @@ namespace PlatformSolution
         /// Connection state value reported when the shared instance is operational; any other
         /// value, including 0, means not connected.
         /// </summary>
-        public const int OPERATIONAL = 32767;
+        public const int OPERATIONAL = Janus.MessageHandler.MessageHandlerBase.OPERATIONAL;
 
         /// <summary>
         /// Setting the stage also pushes it to the shared instance, so both always hold the same
@@ -104,37 +104,36 @@ namespace PlatformSolution
         private void AddPairedExtensionDevice( PDRIVER pairedDevice )
         {
             DBG.d( "AddPairedExtensionDevice " + pairedDevice.PairedDeviceInformation.Name );
-            var id = pairedDevice.PairedDeviceInformation;
-            String Id = id.Id;
-            if ( !_pairedExtensions.ContainsKey( Id ) ) {
+            var information = pairedDevice.PairedDeviceInformation;
+            if ( !_pairedExtensions.ContainsKey( information.Id ) ) {
                 bool found = false;
                 foreach ( IDeviceInformation dev in this.Devices ) {
-                    if ( dev.Id == id.Id ) {
+                    if ( dev.Id == information.Id ) {
                         found = true;
                         break;
                     }
                 }
                 if ( found ) {
-                    DBG.w( "Device " + id.Id + " already registered");
+                    DBG.w( "Device " + information.Id + " already registered");
                 } else {
                     try {
                         // Any earlier registration under the same id is removed first; failure
                         // here is expected when none exists and is only logged.
                         try {
-                            this.RemovePairedDevice( id.Id );
+                            this.RemovePairedDevice( information.Id );
                         } catch ( Exception ex ) {
-                            DBG.v( "Didn't like removing device " + id.Id + ": " + ex );
+                            DBG.v( "Didn't like removing device " + information.Id + ": " + ex );
                         }
-                        this.AddPairedDevice( id, pairedDevice );
+                        this.AddPairedDevice( information, pairedDevice );
                         pairedDevice.SetConnectionStatus( true );
-                        DBG.w( "Paired device " + id.Id + " registered");
+                        DBG.w( "Paired device " + information.Id + " registered");
                             
                     } catch (Exception ex) {
-                        DBG.e( "Paired device " + id.Id + " not registered: " + ex );
+                        DBG.e( "Paired device " + information.Id + " not registered: " + ex );
                         return;
                     }
                 }
-                _pairedExtensions.Add( id.Id, pairedDevice );
+                _pairedExtensions.Add( information.Id, pairedDevice );
             }
         }
         
@@ -164,11 +163,11 @@ namespace PlatformSolution
         private void RemovePairedExtensionDevice( PDRIVER pairedDevice )
         {
             DBG.d( "RemovePairedExtensionDevice " + pairedDevice.PairedDeviceInformation.Name );
-            var id = pairedDevice.PairedDeviceInformation;
+            var information = pairedDevice.PairedDeviceInformation;
             try {
-                this.RemovePairedDevice( id.Id );
+                this.RemovePairedDevice( information.Id );
             } catch ( Exception ex ) {
-                DBG.v( "Didn't like removing device " + id.Id + ": " + ex );
+                DBG.v( "Didn't like removing device " + information.Id + ": " + ex );
             }
         }
         public override void SetUserAttribute( string attributeId, string attributeValue )
@@ -210,7 +209,7 @@ namespace PlatformSolution
         /// </summary>
         public void ConsoleCommand( string cmd )
         {
-            String[] words = cmd.ToString().Split( ' ' );
+            String[] words = cmd.Split( ' ' );
             if ( words[ 0 ].ToLower().Contains( "debug" ) ) {
                 Debug.ConsoleCommand( words );
             }
