@@ -58,9 +58,9 @@ namespace Janus.Crestron.BeltaLin
                     }
 
                     string resource = routePath[1];
-                        string guid = routePath[2];
+                        string id = routePath[2];
 
-                    if ( (String.IsNullOrEmpty(resource)) || (String.IsNullOrEmpty(guid)) )
+                    if ( (String.IsNullOrEmpty(resource)) || (String.IsNullOrEmpty(id)) )
                     {
                         context.Response.StatusCode = 404;
                         context.Response.Write("Unrecognised Command", true);
@@ -79,7 +79,7 @@ namespace Janus.Crestron.BeltaLin
                         case "device":
                             {
                                 DorsaraDevice d = DorsaraDevice.FromJson(json);
-                                DorsaraDevice device = _callback.GetDevice(guid);
+                                DorsaraDevice device = _callback.GetDevice(id);
 
                                 if (d == null || device == null)
                                 {
@@ -139,7 +139,7 @@ namespace Janus.Crestron.BeltaLin
 
                                     DBG.i($"Updated Device: {device.ToJson()}");
 
-                                _callback.UpdateExtensionDrivers(guid);
+                                _callback.UpdateExtensionDrivers(id);
 
                                 context.Response.StatusCode = 200;
                                 context.Response.Write("OK", true);
@@ -148,7 +148,7 @@ namespace Janus.Crestron.BeltaLin
                             case "room":
                             {
                                 DorsaraRoom r = DorsaraRoom.FromJson(json);
-                                DorsaraRoom room = _callback.GetRoom(guid);
+                                DorsaraRoom room = _callback.GetRoom(id);
 
                                 if (r == null || room == null)
                                 {
@@ -169,7 +169,7 @@ namespace Janus.Crestron.BeltaLin
 
                                     DBG.i($"Updated Room: {room.ToJson()}");
 
-                                _callback.UpdateExtensionDrivers(guid);
+                                _callback.UpdateExtensionDrivers(id);
 
                                 context.Response.StatusCode = 200;
                                 context.Response.Write("OK", true);
@@ -178,7 +178,7 @@ namespace Janus.Crestron.BeltaLin
                             case "home":
                             {
                                 DorsaraHome h = DorsaraHome.FromJson(json);
-                                DorsaraHome home = _callback.GetHome(guid);
+                                DorsaraHome home = _callback.GetHome(id);
 
                                 if (h == null || home == null)
                                 {
