@@ -99,7 +99,7 @@ namespace Janus.Comms
                         }
                 }
 
-                new protected class CrestronClientHTTPS : ICrestronClient
+                protected class CrestronClientHTTPS : ICrestronClient
                 {
                         private HttpsClient _client;
 
